@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class OSXForegrounder : MonoBehaviour {
+
+    private bool _CallPlugin = true;
+}

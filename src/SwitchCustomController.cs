@@ -1,0 +1,9 @@
+using MLibrary;
+using Rewired;
+using UnityEngine;
+
+/// <summary>
+/// Empty Switch controller component.
+/// </summary>
+public class SwitchCustomController : MonoBehaviour {
+}
