@@ -247,7 +247,7 @@ public class AudioManager : Singleton<AudioManager> {
         if (voVariants == null || voVariants.Length == 0)
             yield break;
 
-        GameMode mode = Singleton<GameManager>.Instance.CurrentMode;
+        GameManager.GameMode mode = Singleton<GameManager>.Instance.CurrentMode;
 
         if (Singleton<GameManager>.Instance.EnableVoiceOver) {
             int index = 0;

@@ -887,7 +887,7 @@ public abstract class GameController : MonoBehaviour
                     }
                     ShowUser(userActiveDuringInput.ID);
 
-                    if (userActiveDuringInput.CurrentState == UserManager.User.State.Input)
+                    if (userActiveDuringInput.CurrentState == UserManager.User.State.Active)
                     {
                         JSONObject json = new JSONObject(JSONObject.Type.OBJECT);
                         json.AddField("id", userActiveDuringInput.SocketID);
@@ -948,7 +948,7 @@ public abstract class GameController : MonoBehaviour
                 if (userInput.Type == AnswerType.Player || userInput.Type == AnswerType.Punt)
                 {
                     if (!_UserVotesMissing[_CurrentRound].Contains(userInput.User.ID)
-                        && userInput.User.CurrentState == UserManager.User.State.Input
+                        && userInput.User.CurrentState == UserManager.User.State.Active
                         && !_UserVotes[_CurrentRound].ContainsKey(userInput.User.ID))
                     {
                         ShowUser(userInput.User.ID);

@@ -48,7 +48,7 @@ public class MenuPopupController : Singleton<MenuPopupController>
 		}
 	}
 
-	public void OpenPopup(NavigationHelper prevNav)
+	public void OpenPopup(NavigationHelper prevNav = null)
 	{
 		// Focus is reset to the first button on every opening.
 		GetComponent<NavigationHelper>().Selectable = _StartingButton;
