@@ -78,5 +78,88 @@ public static class World
         Assert.True(EngineHost.RunUntil(condition, maxSeconds), "timed out waiting for " + what);
     }
 
+    /// <summary>
+    /// Runs frames in real time (as the start does) until the condition holds: for waits on the
+    /// network, whose replies take real time while the game's own timeouts count engine time.
+    /// </summary>
+    public static void RunRealTime(Func<bool> condition, float maxSeconds, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        double last = 0;
+        while (!condition())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < maxSeconds, "timed out waiting for " + what);
+            System.Threading.Thread.Sleep(5);
+            double now = clock.Elapsed.TotalSeconds;
+            EngineHost.RunFrame((float)(now - last));
+            last = now;
+        }
+    }
+
     public static Rewired.Player Player => Rewired.ReInput.players.GetPlayer(0);
+
+    /// <summary>Loads a scene through the game's SceneLoader and waits until it is active and shown.</summary>
+    public static void LoadScene(string name, float minimumTime = 0f)
+    {
+        Boot();
+        SceneLoader.Instance.LoadScene(name, Color.black, minimumTime);
+        RunUntil(() => SceneManager.GetActiveScene().name == name && !LoadingScreen.Instance.IsShowing, 60f, "scene " + name);
+    }
+
+    /// <summary>Connects the game to the room server stand-in and waits for its room, as the lobby does.</summary>
+    public static string EnsureRoom()
+    {
+        Boot();
+        var sockets = WebSocketsManager.Instance;
+        if (!sockets.IsConnected || sockets.CurrentRoomState != WebSocketsManager.RoomState.Ready)
+        {
+            sockets.StartCoroutine(sockets.StartConnectionCoroutine());
+            RunRealTime(() => sockets.CurrentRoomState == WebSocketsManager.RoomState.Ready, 20f, "a room");
+        }
+        return sockets.RoomCode;
+    }
+}
+
+/// <summary>A player's phone: any socket.io client, as a browser would be.</summary>
+public sealed class Phone : IDisposable
+{
+    readonly SocketIOClient.SocketIO _Client;
+    public readonly System.Collections.Concurrent.ConcurrentQueue<(string Name, System.Text.Json.Nodes.JsonNode Data)> Received = new();
+    public string Id => _Client.Id;
+
+    public Phone()
+    {
+        _Client = new SocketIOClient.SocketIO(new Uri(World.ServerUrl));
+        _Client.OnAny((name, context) =>
+        {
+            var packet = System.Text.Json.Nodes.JsonNode.Parse(context.RawText).AsArray();
+            Received.Enqueue((name, packet.Count > 1 ? packet[1] : null));
+            return System.Threading.Tasks.Task.CompletedTask;
+        });
+        _Client.ConnectAsync().Wait();
+    }
+
+    public void Emit(string name, object data) => _Client.EmitAsync(name, new object[] { data }).Wait();
+
+    /// <summary>Runs frames until this phone receives the event; returns its data.</summary>
+    public System.Text.Json.Nodes.JsonNode WaitFor(string name, float maxSeconds = 10f)
+    {
+        System.Text.Json.Nodes.JsonNode found = null;
+        World.RunRealTime(() =>
+        {
+            while (Received.TryDequeue(out var e))
+                if (e.Name == name) { found = e.Data ?? new System.Text.Json.Nodes.JsonObject(); return true; }
+            return false;
+        }, maxSeconds, name);
+        return found;
+    }
+
+    /// <summary>Joins the game's room as a new player and returns the user ID it was given.</summary>
+    public string Join(string room, string name)
+    {
+        Emit("user.joinRoom", new Dictionary<string, object> { ["room"] = room, ["name"] = name });
+        return (string)WaitFor("game.userJoinSuccess")["userID"];
+    }
+
+    public void Dispose() => _Client.DisconnectAsync().ContinueWith(t => _Client.Dispose());
 }

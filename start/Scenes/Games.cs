@@ -1,15 +1,11 @@
-// Scenes and prefabs not yet built out: filled by later work.
+// The game scenes (BlankoMatic, BookIt, SurveySays) and the Book It book prefabs: not yet built out.
 namespace Start
 {
     public static partial class SceneTable
     {
-        static void BuildSplash() { }
-        static void BuildLobby() { }
         static void BuildBlankoMatic() { }
         static void BuildBookIt() { }
         static void BuildSurveySays() { }
-        static void BuildCredits() { }
-        static void BuildDebug() { }
         static void RegisterPrefabs() { }
     }
 }

@@ -1,0 +1,8 @@
+// Debug scene: not yet built out (the engine fills its unset references with blank placeholders).
+namespace Start
+{
+    public static partial class SceneTable
+    {
+        static void BuildDebug() { }
+    }
+}
