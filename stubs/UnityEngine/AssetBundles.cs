@@ -5,6 +5,7 @@
 // {"hash": h, "dependencies": [names]}}}. Text assets load as TextAsset, the manifest as
 // AssetBundleManifest.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,7 +18,7 @@ namespace UnityEngine
     public struct Hash128
     {
         readonly string _Value;
-        public Hash128(string value) { _Value = value ?? ""; }
+        internal Hash128(string value) { _Value = value ?? ""; }
         public override string ToString() => _Value ?? "";
     }
 
@@ -61,7 +62,7 @@ namespace UnityEngine
 
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        static readonly Dictionary<string, byte[]> _Cache = new Dictionary<string, byte[]>();
+        static readonly ConcurrentDictionary<string, byte[]> _Cache = new ConcurrentDictionary<string, byte[]>();
         static readonly HttpClient _Http = new HttpClient();
         readonly Task<byte[]> _Download;
         AssetBundle _AssetBundle;
@@ -70,10 +71,16 @@ namespace UnityEngine
 
         WWW(Task<byte[]> download) { _Download = download; }
 
+        /// <summary>
+        /// A file address is "file://" + a path, as the engine takes it: "file:///" + "/abs/path" (four
+        /// slashes, which System.Uri would read as a network share) is the local /abs/path.
+        /// </summary>
         static Task<byte[]> Fetch(string url)
         {
-            var uri = new Uri(url);
-            return uri.IsFile ? Task.Run(() => File.ReadAllBytes(uri.LocalPath)) : _Http.GetByteArrayAsync(uri);
+            if (!url.StartsWith("file://")) return _Http.GetByteArrayAsync(url);
+            var path = url.Substring("file://".Length);
+            if (OperatingSystem.IsWindows()) path = path.TrimStart('/');
+            return Task.Run(() => File.ReadAllBytes(path));
         }
 
         /// <summary>Reads the bundle cached under this address and hash, or downloads and caches it.</summary>

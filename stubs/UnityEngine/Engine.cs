@@ -18,6 +18,11 @@ namespace UnityEngine
 
         public static bool HasQuit => Engine.HasQuit;
 
+        /// <summary>The player the engine runs as (Application.platform): this machine's, unless a host picks another.</summary>
+        public static RuntimePlatform Platform { get; set; } =
+            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
+            OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
         public static void RegisterScene(string name, Action build) => Engine.Builders[name] = build;
 
         public static void RegisterPrefab(string path, Func<GameObject> build) => Resources.Prefabs[path] = build;

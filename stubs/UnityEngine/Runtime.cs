@@ -89,9 +89,7 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
 
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
-            OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform => EngineHost.Platform;
 
         /// <summary>Setting PARTY_DATA_PATH points it elsewhere; default: ~/.local/share/partygame.</summary>
         public static string persistentDataPath
