@@ -151,12 +151,14 @@ public static class SteamManager {
     /// </summary>
     public static void IncrementStatistic(string statisticName, int addValue) {
         Statistic statToModify = FindStatistic(statisticName);
-        SteamUserStats.SetStat(statisticName, statToModify.IntValue + addValue);
+        statToModify.IntValue += addValue;
+        SteamUserStats.SetStat(statisticName, statToModify.IntValue);
     }
 
     public static void IncrementStatistic(string statisticName, float addValue) {
         Statistic statToModify = FindStatistic(statisticName);
-        SteamUserStats.SetStat(statisticName, statToModify.FloatValue + addValue);
+        statToModify.FloatValue += addValue;
+        SteamUserStats.SetStat(statisticName, statToModify.FloatValue);
     }
 
     public static void SetAchievement(string achievementName) {
