@@ -1151,7 +1151,7 @@ public abstract class GameController : MonoBehaviour
             yield break;
         }
 
-        if (Singleton<WebSocketsManager>.Instance.CurrentRoomState == WebSocketsManager.RoomState.Error)
+        if (Singleton<WebSocketsManager>.Instance.CurrentRoomState == WebSocketsManager.RoomState.None)
         {
             _WaitingForRoomConnection = true;
 
