@@ -114,7 +114,12 @@ public static class World
         if (!sockets.IsConnected || sockets.CurrentRoomState != WebSocketsManager.RoomState.Ready)
         {
             sockets.StartCoroutine(sockets.StartConnectionCoroutine());
-            RunRealTime(() => sockets.CurrentRoomState == WebSocketsManager.RoomState.Ready, 20f, "a room");
+            // A slow first connection shows the game's error popup; the host presses its Continue.
+            RunRealTime(() =>
+            {
+                if (ErrorController.Instance.IsOpen) ErrorController.Instance.ContinueGame();
+                return sockets.CurrentRoomState == WebSocketsManager.RoomState.Ready;
+            }, 30f, "a room");
         }
         return sockets.RoomCode;
     }
