@@ -312,7 +312,6 @@ public abstract class GameController : MonoBehaviour
                 Singleton<AudioManager>.Instance.PlaySound(Sounds.Event.Generic.Bell);
 
                 yield return Yielders.Seconds(1.0f);
-                ChangeState(State.VotingCheck);
                 break;
             case State.VotingCheck:
                 ChangeState(State.WaitForVoting);
