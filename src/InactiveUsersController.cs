@@ -30,6 +30,13 @@ public class InactiveUsersController : Singleton<InactiveUsersController>
 
 	public IEnumerator CheckForInactiveUsers()
     {
+		// Rows of an earlier check (pruned or still disconnected players) are cleared first.
+		foreach (UserScore row in _DisconnectedUsers.Values)
+		{
+			Destroy(row.gameObject);
+		}
+		_DisconnectedUsers.Clear();
+
 		for (int i = 0; i < UserManager.Instance.Users.Count; i++)
         {
 			UserManager.User user = UserManager.Instance.Users[i];
@@ -71,7 +78,6 @@ public class InactiveUsersController : Singleton<InactiveUsersController>
 		userScore.SetUser(user);
         // The new row's position among UserContent's children: with 3 children it gets 2.
         userScore.SetIndex(UserContent.childCount - 1);
-		// Add throws if this user's ID is already listed from an earlier check.
 		_DisconnectedUsers.Add(user.ID, userScore);
 	}
 
