@@ -12,7 +12,9 @@ namespace Start
             var eventSystem = Add<EventSystem>(Make("EventSystem"));
 
             Add<SaveManager>(Make("SaveManager"));
-            Set(Add<GameManager>(Make("GameManager")), "_EventSystem", eventSystem);
+            var gameManager = Add<GameManager>(Make("GameManager"));
+            Set(gameManager, "_EventSystem", eventSystem);
+            gameManager.ClinkClips = new[] { Clip("Clink1"), Clip("Clink2"), Clip("Clink3") };
             Add<ContentManager>(Make("ContentManager"));
             Add<AchievementManager>(Make("AchievementManager"));
             var dlc = Add<DLCManager>(Make("DLCManager"));
