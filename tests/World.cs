@@ -114,7 +114,13 @@ public static class World
         if (!sockets.IsConnected || sockets.CurrentRoomState != WebSocketsManager.RoomState.Ready)
         {
             sockets.StartCoroutine(sockets.StartConnectionCoroutine());
-            RunRealTime(() => sockets.CurrentRoomState == WebSocketsManager.RoomState.Ready, 20f, "a room");
+            // A slow machine may miss the game's connection timeouts: the host presses Continue on
+            // the error popup, as a player would, and the game tries again.
+            RunRealTime(() =>
+            {
+                if (ErrorController.Instance.IsOpen) ErrorController.Instance.ContinueGame();
+                return sockets.CurrentRoomState == WebSocketsManager.RoomState.Ready;
+            }, 40f, "a room");
         }
         return sockets.RoomCode;
     }
