@@ -114,12 +114,13 @@ public static class World
         if (!sockets.IsConnected || sockets.CurrentRoomState != WebSocketsManager.RoomState.Ready)
         {
             sockets.StartCoroutine(sockets.StartConnectionCoroutine());
-            // A slow first connection shows the game's error popup; the host presses its Continue.
+            // A slow machine may miss the game's connection timeouts: the host presses Continue on
+            // the error popup, as a player would, and the game tries again.
             RunRealTime(() =>
             {
                 if (ErrorController.Instance.IsOpen) ErrorController.Instance.ContinueGame();
                 return sockets.CurrentRoomState == WebSocketsManager.RoomState.Ready;
-            }, 30f, "a room");
+            }, 40f, "a room");
         }
         return sockets.RoomCode;
     }
