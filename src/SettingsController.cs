@@ -169,8 +169,8 @@ public class SettingsController : Singleton<SettingsController>
         if (this._SaveOnValueChanges)
         {
             // Language is not applied here; the warning dialog receives the requested value and
-            // the toggle state and decides.
-            this._LanguageChangeWarningController.Open(base.GetComponent<NavigationHelper>(), french, this._LanguageToggle.isOn);
+            // the toggle's value before the click (the toggle already shows the new one) and decides.
+            this._LanguageChangeWarningController.Open(base.GetComponent<NavigationHelper>(), french, !french);
         }
     }
     public void SetFullscreenModeSetting(bool enabled)
