@@ -18,6 +18,9 @@ namespace UnityEngine
 
         public static bool HasQuit => Engine.HasQuit;
 
+        /// <summary>Host-only, for a shared test world: forgets a quit so that frames run again.</summary>
+        public static void UndoQuit() => Engine.QuitRequested = Engine.HasQuit = false;
+
         public static void RegisterScene(string name, Action build) => Engine.Builders[name] = build;
 
         public static void RegisterPrefab(string path, Func<GameObject> build) => Resources.Prefabs[path] = build;
