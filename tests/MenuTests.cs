@@ -1,0 +1,120 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// The menu opens from the lobby's and the games' Update on Pause; here it is opened as they do,
+// in a scene with no controller (SubTheTitle has none in the first commit).
+public class MenuTests : IDisposable
+{
+    readonly MenuPopupController _Menu;
+
+    public MenuTests()
+    {
+        World.Boot();
+        if (SceneManager.GetActiveScene().name != "SubTheTitle") World.LoadScene("SubTheTitle");
+        _Menu = MenuPopupController.Instance;
+        UserManager.Instance.ClearAllUsers();
+    }
+
+    public void Dispose()
+    {
+        Host.CloseAllPopups();
+        GameManager.Instance.IsInGame = false;
+        Round = 0;
+        UserManager.Instance.ClearAllUsers();
+        UserManager.Instance.ClearPrunedUsers();
+        AudioManager.Instance.StopMusic();
+    }
+
+    static int Round { set => typeof(GameManager).GetProperty("CurrentRound").SetValue(GameManager.Instance, value); }
+    bool Interactable(string button) => Host.Get<Button>(_Menu, button).interactable;
+
+    void Open()
+    {
+        _Menu.OpenPopup();
+        EngineHost.RunFor(0.4f);
+        Assert.True(_Menu.IsOpen && _Menu.GetComponent<Popup>().HasFocus);
+    }
+
+    [Fact]
+    public void TheMenuClosesOnCancelAndPause()
+    {
+        foreach (var action in new[] { "UICancel", "Pause" })
+        {
+            Open();
+            World.Player.Press(action);
+            World.RunUntil(() => !_Menu.IsOpen, 1f, "the menu to close on " + action);
+            Assert.False(PopupManager.Instance.IsPopupOpen);
+        }
+    }
+
+    [Fact]
+    public void BackToLobbyOnlyInAGameAndKickingOnlyAboveTheMinimum()
+    {
+        Open();
+        Assert.False(Interactable("_PCBackToLobby") || Interactable("_ConsoleBackToLobby"));
+        Assert.True(Interactable("_KickUsers") && Interactable("_KickUsersConsole"));
+        _Menu.OnBackToLobbyPressed();
+        EngineHost.RunFor(0.4f);
+        Assert.True(_Menu.IsOpen);
+        _Menu.OnClosePressed();
+        World.RunUntil(() => !_Menu.IsOpen, 1f, "the menu to close");
+
+        GameManager.Instance.IsInGame = true;
+        var users = UserManager.Instance.Users;
+        for (int i = 0; i <= UserManager.Instance.MinimumUsers; i++) users.Add(new UserManager.User("u" + i, "User " + i));
+        users[0].CurrentState = UserManager.User.State.Disconnected;
+        Open();
+        Assert.True(Interactable("_PCBackToLobby") && Interactable("_KickUsers") && Interactable("_KickUsersConsole"));
+        _Menu.OnKickUsersPressed();
+        Assert.Equal(UserManager.Instance.MinimumUsers, users.Count);
+        World.RunUntil(() => !_Menu.IsOpen, 1f, "the menu to close");
+        Open();
+        Assert.False(Interactable("_KickUsers") || Interactable("_KickUsersConsole"));
+
+        _Menu.OnBackToLobbyPressed();
+        World.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby" && !_Menu.IsOpen, 60f, "the lobby");
+        Assert.False(GameManager.Instance.IsInGame);
+        Assert.Empty(users);
+    }
+
+    [Fact]
+    public void CreditsLoadAtOnceBeforeTheFirstRoundElseAfterTheWarning()
+    {
+        var warning = Host.Get<CreditsWarningController>(_Menu, "_CreditsWarningController");
+        Round = 1;
+        Open();
+        AudioManager.Instance.PlayMusic("Title");
+        _Menu.OnCreditsPressed();
+        EngineHost.RunFor(0.4f);
+        Assert.True(Host.Get<Popup>(warning, "_Popup").HasFocus);
+        Assert.Equal("SubTheTitle", SceneManager.GetActiveScene().name);
+        warning.HandleYesClick();
+        Assert.False(AudioManager.Instance.IsMusicPlaying);
+        World.RunUntil(() => SceneManager.GetActiveScene().name == "Credits" && !_Menu.IsOpen, 30f, "the credits");
+        Assert.False(PopupManager.Instance.IsPopupOpen);
+
+        World.LoadScene("SubTheTitle");
+        Round = 0;
+        Open();
+        _Menu.OnCreditsPressed();
+        Assert.False(PopupManager.Instance.IsPopupOpen);
+        World.RunUntil(() => SceneManager.GetActiveScene().name == "Credits", 30f, "the credits");
+    }
+
+    [Fact]
+    public void QuitDestroysTheRoomAndQuits()
+    {
+        World.EnsureRoom();
+        Open();
+        _Menu.OnQuitPressed();
+        Assert.Null(WebSocketsManager.Instance.RoomCode);
+        Assert.False(WebSocketsManager.Instance.IsConnected || EngineHost.HasQuit);
+        EngineHost.RunFrame(0.05f);
+        Assert.True(EngineHost.HasQuit);
+        EngineHost.UndoQuit();
+        World.RunRealTime(() => !Host.Get<bool>(WebSocketsManager.Instance, "_IsOpen"), 5f, "the socket to close");
+    }
+}
