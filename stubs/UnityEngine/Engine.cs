@@ -129,9 +129,10 @@ namespace UnityEngine
             var previous = _BuildingScene;
             _BuildingScene = scene;
             Building = true;
-            try { Builders[name](); }
+            // Placeholders belong to the scene being built: their own references are filled too,
+            // and they wake with the scene.
+            try { Builders[name](); FillReferences(scene); }
             finally { Building = previous != null; _BuildingScene = previous; }
-            FillReferences(scene);
             scene.Loaded = true;
             var roots = scene.Objects.Where(o => o.transform.parent == null).ToList();
             foreach (var root in roots)
