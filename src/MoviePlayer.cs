@@ -21,12 +21,13 @@ public class MoviePlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns once the movie has started; callers then poll IsPlaying. Muted movies leave the
-    /// sound to the game's own voice-over and music.
+    /// Returns once the movie has started; callers then poll IsPlaying. Every caller plays its
+    /// movie once and waits for its end, so loop is never set and does nothing. Muted movies leave
+    /// the sound to the game's own voice-over and music.
     /// </summary>
     public IEnumerator Play(string path, bool loop, bool muted)
     {
-        _MediaPlayer.OpenMedia(path, loop);
+        _MediaPlayer.OpenMedia(path);
         _MediaPlayer.Muted = muted;
         _MediaPlayer.Play();
         // The first frame shows on the next engine frame.

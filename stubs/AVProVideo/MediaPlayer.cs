@@ -10,17 +10,14 @@ namespace RenderHeads.Media.AVProVideo
         public static float BlankMovieLength { get; set; }
 
         float _StartedAt = float.NaN;
-        bool _Loop;
 
         public string MediaPath { get; private set; }
         public bool Muted { get; set; }
 
-        public bool OpenMedia(string path, bool loop)
+        public void OpenMedia(string path)
         {
             MediaPath = path;
-            _Loop = loop;
             _StartedAt = float.NaN;
-            return true;
         }
 
         public void Play() { if (MediaPath != null) _StartedAt = Time.time; }
@@ -32,6 +29,6 @@ namespace RenderHeads.Media.AVProVideo
             MediaPath = null;
         }
 
-        public bool IsPlaying => !float.IsNaN(_StartedAt) && (_Loop || Time.time - _StartedAt < BlankMovieLength);
+        public bool IsPlaying => !float.IsNaN(_StartedAt) && Time.time - _StartedAt < BlankMovieLength;
     }
 }
