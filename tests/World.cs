@@ -41,6 +41,8 @@ public static class World
         DataPath = Path.Combine(Path.GetTempPath(), "partygame-tests-" + Guid.NewGuid().ToString("N"));
         System.Environment.SetEnvironmentVariable("PARTY_DATA_PATH", DataPath);
         StartServer();
+        // The run's first socket.io connection takes seconds (warm-up); the game's own gives up after four.
+        new Phone().Dispose();
 
         Start.SceneTable.Register();
         EngineHost.LoadScene("Static");

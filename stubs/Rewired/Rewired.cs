@@ -67,6 +67,8 @@ namespace Rewired
             public int joystickCount => Joysticks.Count;
             public Controller GetLastActiveController() => LastActive;
             public void AddController(Controller controller) { if (controller is Joystick j) Joysticks.Add(j); else _Custom.Add(controller); }
+            /// <summary>The host's unplugging of a controller: it is no longer the last active one.</summary>
+            public void RemoveController(Controller controller) { Joysticks.Remove(controller as Joystick); _Custom.Remove(controller); if (LastActive == controller) LastActive = null; }
             public Controller GetControllerWithTag(ControllerType type, string tag) => _Custom.Find(c => c.type == type && c.tag == tag);
         }
     }
