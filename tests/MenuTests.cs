@@ -39,6 +39,15 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void PauseOpensTheMenuInAGame()
+    {
+        using var party = new Party(1, GameManager.GameMode.Debug);
+        World.LoadScene("BlankoMatic");
+        World.Player.Press("Pause");
+        World.RunUntil(() => _Menu.IsOpen, 1f, "the menu to open on Pause");
+    }
+
+    [Fact]
     public void TheMenuClosesOnCancelAndPause()
     {
         foreach (var action in new[] { "UICancel", "Pause" })
