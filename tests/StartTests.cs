@@ -33,7 +33,10 @@ public class BootTests
         var trace = World.BootTrace;
         var canvasLoaded = trace.First(f => f.StaticCanvasLoaded);
         var splash = trace.First(f => f.ActiveScene == "Splash");
-        Assert.True(trace.Where(f => f.Time > 0 && f.Time < canvasLoaded.Time).All(f => f.SpinnerActive));
+        // Start yields one frame first: the spinner shows from the second frame on.
+        var shown = trace.First(f => f.SpinnerActive);
+        Assert.True(shown.Time < 0.11f && shown.Time < canvasLoaded.Time);
+        Assert.True(trace.Where(f => f.Time >= shown.Time && f.Time < canvasLoaded.Time).All(f => f.SpinnerActive));
         Assert.True(splash.Time - canvasLoaded.Time >= 2f);
         Assert.False(splash.SpinnerActive);
         Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName("Static").isLoaded);

@@ -33,6 +33,10 @@ namespace Rewired
         public CustomController(string tag) { type = ControllerType.Custom; this.tag = tag; }
         public void SetAxisValue(string name, float value) => _Axes[name] = value;
         public void SetButtonValue(string name, bool value) => _Buttons[name] = value;
+
+        /// <summary>The host's view of the element values a feed has set (0 and false when never set).</summary>
+        public float AxisValue(string name) => _Axes.TryGetValue(name, out var v) ? v : 0f;
+        public bool ButtonValue(string name) => _Buttons.TryGetValue(name, out var v) && v;
     }
 
     public class Player

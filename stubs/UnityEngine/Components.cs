@@ -1,7 +1,7 @@
 // Stand-in for the engine's built-in components and assets the game uses: AudioSource/AudioClip
 // (a clip plays for its length), Animation (a clip plays for its length), Camera, SpriteRenderer,
-// Sprite, Texture, CanvasGroup, and the asset bundle types (WWW, AssetBundle, AssetBundleManifest,
-// Hash128). Nothing is drawn or heard.
+// Sprite, Texture, CanvasGroup. Nothing is drawn or heard.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,25 +13,26 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        float _StartedAt = float.NaN, _PausedFor;
+        float _StartedAt = float.NaN, _PausedFor, _OneShotsUntil = float.NegativeInfinity;
         bool _Paused;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
 
-        /// <summary>Plays while its clip has time left (a looping one until stopped).</summary>
+        /// <summary>Plays while its clip has time left (a looping one until stopped), or a one-shot does.</summary>
         public bool isPlaying
         {
             get
             {
+                if (Time.time < _OneShotsUntil) return true;
                 if (float.IsNaN(_StartedAt) || _Paused || clip == null) return false;
                 return loop || Time.time - _StartedAt < clip.length;
             }
         }
 
         public void Play() { _StartedAt = Time.time; _Paused = false; }
-        public void Stop() { _StartedAt = float.NaN; _Paused = false; }
+        public void Stop() { _StartedAt = float.NaN; _Paused = false; _OneShotsUntil = float.NegativeInfinity; }
 
         public void Pause()
         {
@@ -47,7 +48,11 @@ namespace UnityEngine
             _StartedAt = Time.time - _PausedFor;
         }
 
-        public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
+        /// <summary>Plays the clip beside the source's own, for the clip's length.</summary>
+        public void PlayOneShot(AudioClip oneShot, float volumeScale)
+        {
+            if (oneShot != null) _OneShotsUntil = Math.Max(_OneShotsUntil, Time.time + oneShot.length);
+        }
     }
 
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }

@@ -220,6 +220,16 @@ namespace UnityEngine
 
         public static void LogException(Exception e) => Debug.LogError(e.ToString());
 
+        /// <summary>Runs each handler of a per-frame event; an exception is logged, as the engine does for a script's.</summary>
+        static void Raise(Action frameEvent)
+        {
+            foreach (Action handler in frameEvent.GetInvocationList())
+            {
+                try { handler(); }
+                catch (Exception e) { LogException(e); }
+            }
+        }
+
         public static void Awaken(Behaviour b)
         {
             if (b._Awoken) return;
@@ -331,7 +341,7 @@ namespace UnityEngine
             foreach (var op in Operations.ToList())
                 if (op.Step()) Operations.Remove(op);
 
-            BeforeUpdate();
+            Raise(BeforeUpdate);
 
             foreach (var b in _PendingStart.ToList())
             {
@@ -347,7 +357,7 @@ namespace UnityEngine
                     if (b._Started && b.isActiveAndEnabled && !b._Destroyed) Send(b, "Update");
 
             ResumeCoroutines(false);
-            AfterUpdate();
+            Raise(AfterUpdate);
             ResumeCoroutines(true);
 
             while (DestroyQueue.Count > 0)
@@ -395,6 +405,7 @@ namespace UnityEngine
         internal bool Done;
         object _Waiting;
         float _WaitUntil;
+        int _YieldFrame;
         bool _Advancing;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -404,16 +415,18 @@ namespace UnityEngine
             _Stack.Push(routine);
         }
 
+        /// <summary>Whether the wait is over; anything but the end of frame waits at least for the next frame.</summary>
         internal bool Ready(bool endOfFrame)
         {
+            if (_Waiting is WaitForEndOfFrame) return endOfFrame;
+            if (endOfFrame || Time.frameCount <= _YieldFrame) return false;
             switch (_Waiting)
             {
-                case WaitForEndOfFrame _: return endOfFrame;
-                case WaitForSeconds _: return !endOfFrame && Time.time >= _WaitUntil - 1e-5f;
+                case WaitForSeconds _: return Time.time >= _WaitUntil - 1e-5f;
                 case Coroutine c: return c.Done;
                 case AsyncOperation op: return op.isDone;
                 case CustomYieldInstruction cy: return !cy.keepWaiting;
-                default: return !endOfFrame;
+                default: return true;
             }
         }
 
@@ -441,6 +454,7 @@ namespace UnityEngine
                         continue;
                     }
                     _Waiting = current;
+                    _YieldFrame = Time.frameCount;
                     if (current is WaitForSeconds w) _WaitUntil = Time.time + w.Seconds;
                     return;
                 }
