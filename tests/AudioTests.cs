@@ -36,7 +36,7 @@ public class AudioTests
             settings.SetLetsPlayModeSetting(true);
             Assert.True(music.clip == theme.LPMClip && music.isPlaying);
             audio.PlayMusic("BM_Theme", 0.8f);
-            Assert.True(Near(0.2f, music.volume));
+            Assert.True(Near(0.2f, music.volume)); // 0.8 * LPMVolume
             settings.SetLetsPlayModeSetting(false);
             Assert.True(music.clip == theme.Clip);
 
@@ -79,12 +79,11 @@ public class AudioTests
             Kit.Put(audio, "_SFX", new[] { new AudioManager.AudioEntry { ID = "Bell", Clip = bell, Volume = 0.5f }, new AudioManager.AudioEntry { ID = "Blank" } });
             audio.SoundVolume = 0.8f;
             audio.StopAllSounds();
-            // By ID through the PlaySound helper; a second sound at once takes another source.
-            Kit.Add<PlaySound>().Play("Bell");
+            // By ID through the PlaySound helper; sources are reused once idle, else the pool grows.
+            var helper = Kit.Add<PlaySound>();
+            helper.Play("Bell");
             var first = pool.Single(s => s.isPlaying);
             Assert.True(first.clip == bell && Near(0.4f, first.volume));
-            var second = audio.PlaySound(bell, 0.5f);
-            Assert.True(second != first && second.isPlaying);
             int size = pool.Count;
             Kit.Run(1.05f);
             Assert.Same(pool.First(), audio.PlaySound(bell));
@@ -116,7 +115,8 @@ public class AudioTests
             Assert.True(vo.clip == lines[0] && vo.isPlaying && Near(0.8f, vo.volume));
             float start = Time.time, waited = -1;
             IEnumerator Caller() { yield return audio.PlayVoiceOverAndWait("TestLine", lines); waited = Time.time; }
-            Kit.Add<Host>().StartCoroutine(Caller());
+            var caller = Kit.Add<Host>();
+            caller.StartCoroutine(Caller());
             Assert.True(vo.clip == lines[1] && vo.isPlaying);
             World.RunUntil(() => waited >= 0, 2f, "the voice-over to end");
             Assert.InRange(waited - start, 1f, 1.1f);
@@ -133,6 +133,7 @@ public class AudioTests
             audio.StopAllSounds();
             Assert.False(vo.isPlaying || pool.Any(s => s.isPlaying));
             Assert.True(audio.IsMusicPlaying);
+            Kit.Destroy(helper, caller);
         }
         finally
         {

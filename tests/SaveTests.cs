@@ -60,10 +60,7 @@ public class SaveTests
 
             bool loaded = false;
             var woken = WakeInStatic<SaveManager>(m => m.OnSaveLoaded += () => loaded = true);
-            Assert.True(loaded);
-            Assert.Equal(8, woken.GetInt("Test.Int"));
-            Assert.Equal(0.1f, woken.GetFloat("Test.Float"));
-            Assert.Equal(2f, woken.GetFloat("Test.Whole"));
+            Assert.True(loaded && woken.GetInt("Test.Int") == 8 && woken.GetFloat("Test.Float") == 0.1f && woken.GetFloat("Test.Whole") == 2f);
             Assert.Equal("a \"quoted\" é", woken.GetString("Test.String"));
 
             // GameManager reads NewPlayer when it wakes: a missing flag is a new player.
