@@ -115,7 +115,7 @@ public class AudioTests
             Assert.True(vo.clip == lines[0] && vo.isPlaying && Near(0.8f, vo.volume));
             float start = Time.time, waited = -1;
             IEnumerator Caller() { yield return audio.PlayVoiceOverAndWait("TestLine", lines); waited = Time.time; }
-            var caller = Kit.Add<Host>();
+            var caller = Kit.Add<RoutineHost>();
             caller.StartCoroutine(Caller());
             Assert.True(vo.clip == lines[1] && vo.isPlaying);
             World.RunUntil(() => waited >= 0, 2f, "the voice-over to end");

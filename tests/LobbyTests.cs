@@ -50,6 +50,7 @@ public class LobbyTests
         EngineHost.RunFor(0.5f);
         Assert.True(MenuPopupController.Instance.IsOpen);
         MenuPopupController.Instance.OnClosePressed();
+        World.RunUntil(() => !MenuPopupController.Instance.IsOpen, 1f, "the menu to close");
     }
 
     [Theory]

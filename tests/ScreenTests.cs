@@ -260,7 +260,7 @@ public class ScreenTests
         var ticket = Kit.Add<UserScore>();
         (ticket.NameText, ticket.ScoreText) = (Kit.Add<TextMeshProUGUI>(ticket.transform), Kit.Add<TextMeshProUGUI>(ticket.transform));
         (ticket.TicketBG, ticket.ConnectedSprite, ticket.DisconnectedSprite) = (Kit.Add<Image>(ticket.transform), new Sprite(), new Sprite());
-        var host = Kit.Add<Host>();
+        var host = Kit.Add<RoutineHost>();
         ticket.SetUser(user);
         ticket.SetIndex(2);
         Assert.True(ticket.NameText.text == "Ana" && ticket.ScoreText.text == "500");

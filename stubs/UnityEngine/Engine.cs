@@ -344,7 +344,7 @@ namespace UnityEngine
         {
             if (HasQuit) return;
             Time.deltaTime = deltaTime;
-            Time.time += deltaTime;
+            Time.Now += deltaTime;
             Time.frameCount++;
 
             foreach (var op in Operations.ToList())
@@ -413,7 +413,7 @@ namespace UnityEngine
         readonly Stack<IEnumerator> _Stack = new Stack<IEnumerator>();
         internal bool Done;
         object _Waiting;
-        float _WaitUntil;
+        double _WaitUntil;
         int _YieldFrame;
         bool _Advancing;
 
@@ -431,7 +431,7 @@ namespace UnityEngine
             if (endOfFrame || Time.frameCount <= _YieldFrame) return false;
             switch (_Waiting)
             {
-                case WaitForSeconds _: return Time.time >= _WaitUntil - 1e-5f;
+                case WaitForSeconds _: return Time.Now >= _WaitUntil - 1e-6;
                 case Coroutine c: return c.Done;
                 case AsyncOperation op: return op.isDone;
                 case CustomYieldInstruction cy: return !cy.keepWaiting;
@@ -464,7 +464,7 @@ namespace UnityEngine
                     }
                     _Waiting = current;
                     _YieldFrame = Time.frameCount;
-                    if (current is WaitForSeconds w) _WaitUntil = Time.time + w.Seconds;
+                    if (current is WaitForSeconds w) _WaitUntil = Time.Now + w.Seconds;
                     return;
                 }
                 Done = true;

@@ -66,7 +66,9 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
+        /// <summary>Kept in double, as the engine keeps its clock, so long runs keep their precision.</summary>
+        internal static double Now;
+        public static float time => (float)Now;
         public static int frameCount { get; internal set; }
 
         /// <summary>The engine time the host's frames have covered (the start runs them in real time).</summary>
