@@ -60,7 +60,6 @@ namespace UnityEngine
     internal class SceneData
     {
         public string Name;
-        public int Handle;
         public bool Loaded;
         public List<GameObject> Objects = new List<GameObject>();
     }
@@ -72,7 +71,6 @@ namespace UnityEngine
         public static SceneData Active;
         public static bool Building;
         static SceneData _BuildingScene;
-        static int _NextHandle = 1;
 
         public static readonly List<Object> DestroyQueue = new List<Object>();
         static readonly List<Behaviour> _PendingStart = new List<Behaviour>();
@@ -97,7 +95,7 @@ namespace UnityEngine
             if (Building) return _BuildingScene;
             if (Active == null)
             {
-                Active = new SceneData { Name = "", Handle = _NextHandle++, Loaded = true };
+                Active = new SceneData { Name = "", Loaded = true };
                 Scenes.Add(Active);
             }
             return Active;
@@ -110,21 +108,27 @@ namespace UnityEngine
             data.Objects.Add(go);
         }
 
-        /// <summary>Builds objects outside every scene, as an asset (a prefab) is.</summary>
-        public static GameObject BuildDetached(Func<GameObject> build)
+        /// <summary>
+        /// Runs a builder with new objects going into the scene, then fills the references it left
+        /// unset. Placeholders belong to that scene: their own references are filled too, and they
+        /// wake with it.
+        /// </summary>
+        static void BuildInto(SceneData scene, Action build)
         {
-            var scene = new SceneData { Name = "(prefab)" };
             var previous = _BuildingScene;
             bool wasBuilding = Building;
             _BuildingScene = scene;
             Building = true;
-            try
-            {
-                var prefab = build();
-                FillReferences(scene);
-                return prefab;
-            }
+            try { build(); FillReferences(scene); }
             finally { Building = wasBuilding; _BuildingScene = previous; }
+        }
+
+        /// <summary>Builds objects outside every scene, as an asset (a prefab) is.</summary>
+        public static GameObject BuildDetached(Func<GameObject> build)
+        {
+            GameObject prefab = null;
+            BuildInto(new SceneData { Name = "(prefab)" }, () => prefab = build());
+            return prefab;
         }
 
         public static IEnumerable<GameObject> AllObjects() =>
@@ -132,19 +136,13 @@ namespace UnityEngine
 
         public static SceneData BuildScene(string name)
         {
-            var scene = new SceneData { Name = name, Handle = _NextHandle++ };
+            var scene = new SceneData { Name = name };
             Scenes.Add(scene);
-            var previous = _BuildingScene;
-            _BuildingScene = scene;
-            Building = true;
-            // Placeholders belong to the scene being built: their own references are filled too,
-            // and they wake with the scene.
-            try { Builders[name](); FillReferences(scene); }
-            finally { Building = previous != null; _BuildingScene = previous; }
+            BuildInto(scene, Builders[name]);
             scene.Loaded = true;
             var roots = scene.Objects.Where(o => o.transform.parent == null).ToList();
             foreach (var root in roots)
-                if (root.activeInHierarchy) HierarchyActivated(root, true);
+                if (root.activeInHierarchy) HierarchyActivated(root);
             return scene;
         }
 
@@ -212,8 +210,6 @@ namespace UnityEngine
             return _Messages[(type, name)] = found;
         }
 
-        public static bool HasMessage(Behaviour b, string name) => b is MonoBehaviour && FindMessage(b.GetType(), name) != null;
-
         public static void Send(Behaviour b, string name)
         {
             if (!(b is MonoBehaviour mb)) return;
@@ -268,7 +264,15 @@ namespace UnityEngine
                     foreach (var go in ActiveTree(child.gameObject)) yield return go;
         }
 
-        public static void HierarchyActivated(GameObject root, bool fresh = false)
+        /// <summary>Sends the messages of a change in an object's activeInHierarchy, given what it was before.</summary>
+        public static void ActiveChanged(GameObject go, bool wasActive)
+        {
+            bool isActive = go.activeInHierarchy;
+            if (wasActive && !isActive) HierarchyDeactivated(go);
+            else if (!wasActive && isActive) HierarchyActivated(go);
+        }
+
+        public static void HierarchyActivated(GameObject root)
         {
             if (Building) return;
             foreach (var go in ActiveTree(root).ToList())

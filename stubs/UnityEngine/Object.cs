@@ -140,9 +140,7 @@ namespace UnityEngine
             if (_ActiveSelf == value) return;
             bool wasActive = activeInHierarchy;
             _ActiveSelf = value;
-            bool isActive = activeInHierarchy;
-            if (wasActive && !isActive) Engine.HierarchyDeactivated(this);
-            else if (!wasActive && isActive) Engine.HierarchyActivated(this);
+            Engine.ActiveChanged(this, wasActive);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -181,18 +179,17 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>()
         {
             var found = new List<T>();
-            Collect(this, found, true);
+            Collect(this, found);
             return found.ToArray();
         }
 
-        static void Collect<T>(GameObject go, List<T> found, bool root)
+        static void Collect<T>(GameObject go, List<T> found)
         {
-            if (!root && !go.activeInHierarchy) return;
-            if (root && !go.activeInHierarchy) return;
+            if (!go.activeInHierarchy) return;
             foreach (var c in go._Components)
                 if (c is T t && !c._Destroyed) found.Add(t);
             foreach (var child in go.transform._Children)
-                Collect(child.gameObject, found, false);
+                Collect(child.gameObject, found);
         }
     }
 
@@ -206,7 +203,7 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component)
                     CopyFields(pair.Key, pair.Value, map);
-            if (clone.activeInHierarchy) Engine.HierarchyActivated(clone, true);
+            if (clone.activeInHierarchy) Engine.HierarchyActivated(clone);
             return clone;
         }
 

@@ -50,9 +50,7 @@ namespace UnityEngine
             var world = position;
             SetParentSilently(newParent);
             if (worldPositionStays) position = world;
-            bool isActive = gameObject.activeInHierarchy;
-            if (wasActive && !isActive) Engine.HierarchyDeactivated(gameObject);
-            else if (!wasActive && isActive) Engine.HierarchyActivated(gameObject);
+            Engine.ActiveChanged(gameObject, wasActive);
         }
 
         internal void SetParentSilently(Transform newParent)
