@@ -21,12 +21,12 @@ public class DLCTests : IDisposable
     public void TheButtonFollowsThePurchasePurchaseOpensNoDisabledOverlayAndADownloadIsReported()
     {
         var dlc = (DLCController)UnityEngine.Object.FindObjectOfType(typeof(DLCController));
-        var popup = Host.Get<Popup>(dlc, "_Popup");
+        var popup = Kit.Get<Popup>(dlc, "_Popup");
         foreach (bool purchased in new[] { false, true })
         {
             SteamApps.SetDlcInstalledForTest(DLC1, purchased);
             dlc.OpenPopup();
-            Assert.Equal(!purchased, Host.Get<Button>(dlc, "_DLC1Button").interactable);
+            Assert.Equal(!purchased, Kit.Get<Button>(dlc, "_DLC1Button").interactable);
             popup.Close();
             World.RunUntil(() => !popup.IsOpen, 1f, "the popup to close");
         }

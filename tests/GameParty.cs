@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -77,7 +76,7 @@ sealed class Party : IDisposable
     public static T Game<T>() where T : UnityEngine.Object => (T)UnityEngine.Object.FindObjectOfType(typeof(T));
 
     public static GameController.State State =>
-        (GameController.State)typeof(GameController).GetField("_CurrentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game<GameController>());
+        Kit.Get<GameController.State>(Game<GameController>(), "_CurrentState");
 
     /// <summary>The text of a vote option: base64 of the URI-escaped answer.</summary>
     public static string Decode(JsonNode option) =>

@@ -139,7 +139,7 @@ public class GameTests
         Assert.Equal(new[] { "P2", "P1", "P3" }, game.FinalScoreNames.Take(3).Select(n => n.text));
         Assert.True(game.LulzElement.gameObject.activeSelf && game.DirtyBirdElement.gameObject.activeSelf);
         Assert.False(game.FreeSpeechElement.gameObject.activeSelf || game.AwardsBG.activeSelf);
-        var icon = (UnityEngine.UI.Image)typeof(ReactionAwardElement).GetField("_IconImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(game.LulzElement);
+        var icon = Kit.Get<UnityEngine.UI.Image>(game.LulzElement, "_IconImage");
         Assert.Equal(new Vector2(-488f, game.FinalScoreNames[1].rectTransform.anchoredPosition.y), icon.rectTransform.anchoredPosition);
         Assert.All(new[] { "UYW_SWEEP", "UYW_WITS", "UYW_GROSS", "UYW_PARTY_ON", "UYW_BETTER_LUCK" }, a => Assert.True(Party.Achieved(a), a));
         Assert.False(Party.Achieved("UYW_OFFENSE") || Party.Achieved("UYW_BRONZE_CLOWN"));

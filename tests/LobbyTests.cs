@@ -1,7 +1,6 @@
 // The lobby (jobs 5 and 6): title, room code, controller hints, intro, menu, party mode, badges.
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,8 +8,7 @@ public class LobbyTests
 {
     static LobbyController Find() => (LobbyController)Object.FindObjectOfType(typeof(LobbyController));
     static GameObject Selected => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
-    static AudioClip VoiceOver() => ((AudioSource)typeof(AudioManager).GetField("_VoiceOverAudioSource",
-        BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AudioManager.Instance)).clip;
+    static AudioClip VoiceOver() => AudioManager.Instance.VOAudioSource.clip;
 
     // Loads the lobby (the game connected), leaves the title from a controller, waits for the menu.
     internal static LobbyController Lobby(Rewired.Controller from = null)

@@ -22,14 +22,13 @@ public class MenuTests : IDisposable
     {
         Host.CloseAllPopups();
         GameManager.Instance.IsInGame = false;
-        Round = 0;
+        Party.Round = 0;
         UserManager.Instance.ClearAllUsers();
         UserManager.Instance.ClearPrunedUsers();
         AudioManager.Instance.StopMusic();
     }
 
-    static int Round { set => typeof(GameManager).GetProperty("CurrentRound").SetValue(GameManager.Instance, value); }
-    bool Interactable(string button) => Host.Get<Button>(_Menu, button).interactable;
+    bool Interactable(string button) => Kit.Get<Button>(_Menu, button).interactable;
 
     void Open()
     {
@@ -92,13 +91,13 @@ public class MenuTests : IDisposable
     [Fact]
     public void CreditsLoadAtOnceBeforeTheFirstRoundElseAfterTheWarning()
     {
-        var warning = Host.Get<CreditsWarningController>(_Menu, "_CreditsWarningController");
-        Round = 1;
+        var warning = Kit.Get<CreditsWarningController>(_Menu, "_CreditsWarningController");
+        Party.Round = 1;
         Open();
         AudioManager.Instance.PlayMusic("Title");
         _Menu.OnCreditsPressed();
         EngineHost.RunFor(0.4f);
-        Assert.True(Host.Get<Popup>(warning, "_Popup").HasFocus);
+        Assert.True(Kit.Get<Popup>(warning, "_Popup").HasFocus);
         Assert.Equal("SubTheTitle", SceneManager.GetActiveScene().name);
         warning.HandleYesClick();
         Assert.False(AudioManager.Instance.IsMusicPlaying);
@@ -106,7 +105,7 @@ public class MenuTests : IDisposable
         Assert.False(PopupManager.Instance.IsPopupOpen);
 
         World.LoadScene("SubTheTitle");
-        Round = 0;
+        Party.Round = 0;
         Open();
         _Menu.OnCreditsPressed();
         Assert.False(PopupManager.Instance.IsPopupOpen);
@@ -124,6 +123,6 @@ public class MenuTests : IDisposable
         EngineHost.RunFrame(0.05f);
         Assert.True(EngineHost.HasQuit);
         EngineHost.UndoQuit();
-        World.RunRealTime(() => !Host.Get<bool>(WebSocketsManager.Instance, "_IsOpen"), 5f, "the socket to close");
+        World.RunRealTime(() => !Kit.Get<bool>(WebSocketsManager.Instance, "_IsOpen"), 5f, "the socket to close");
     }
 }

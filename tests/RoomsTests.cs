@@ -1,7 +1,6 @@
 // Rooms and players (jobs 6, 7, 20): logins, joins, party progression, room expiry, errors, reconnection.
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -149,12 +148,11 @@ public class RoomsTests
         Assert.Contains(second, ((LobbyController)Object.FindObjectOfType(typeof(LobbyController))).RoomCodeText.text);
 
         World.LoadScene("ExtraExtra");
-        var stamp = typeof(WebSocketsManager).GetField("_CurrentTimestamp", BindingFlags.NonPublic | BindingFlags.Instance);
-        int now = (int)stamp.GetValue(Sockets);
-        stamp.SetValue(Sockets, now - 7190);
+        int now = Kit.Get<int>(Sockets, "_CurrentTimestamp");
+        Kit.Put(Sockets, "_CurrentTimestamp", now - 7190);
         EngineHost.RunFor(0.5f);
         Assert.False(ErrorController.Instance.IsOpen);
-        stamp.SetValue(Sockets, now - 7200);
+        Kit.Put(Sockets, "_CurrentTimestamp", now - 7200);
         Continue("Room Expired");
         Ready("Lobby");
         Assert.NotEqual(second, Sockets.RoomCode);

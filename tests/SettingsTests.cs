@@ -12,10 +12,6 @@ using Xunit;
 // What a scene file or the event system would reach: private fields and handlers, the popup stack.
 static class Host
 {
-    static FieldInfo Field(Type type, string name) => type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? Field(type.BaseType, name);
-
-    public static T Get<T>(object o, string name) => (T)Field(o.GetType(), name).GetValue(o);
-    public static void Set(object o, string name, object value) => Field(o.GetType(), name).SetValue(o, value);
     public static object Call(object o, string name) => o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, null);
 
     // A click on a toggle: it flips, and the scene's listener hands its value to the handler.
@@ -23,8 +19,8 @@ static class Host
 
     public static void CloseAllPopups()
     {
-        for (int i = 0; i < 10 && Get<Popup>(PopupManager.Instance, "_ActivePopup") != null; i++)
-            Get<Popup>(PopupManager.Instance, "_ActivePopup").Close();
+        for (int i = 0; i < 10 && Kit.Get<Popup>(PopupManager.Instance, "_ActivePopup") != null; i++)
+            Kit.Get<Popup>(PopupManager.Instance, "_ActivePopup").Close();
         EngineHost.RunFor(0.4f);
     }
 }
@@ -60,8 +56,8 @@ public class SettingsTests : IDisposable
         UserManager.Instance.Spectators.Clear();
     }
 
-    static Dictionary<string, object> Store => Host.Get<Dictionary<string, object>>(SaveManager.Instance, "_StoredValues");
-    T Control<T>(string name) => Host.Get<T>(_Settings, "_" + name + (typeof(T) == typeof(Toggle) ? "Toggle" : typeof(T) == typeof(Slider) ? "Slider" : ""));
+    static Dictionary<string, object> Store => Kit.Get<Dictionary<string, object>>(SaveManager.Instance, "_StoredValues");
+    T Control<T>(string name) => Kit.Get<T>(_Settings, "_" + name + (typeof(T) == typeof(Toggle) ? "Toggle" : typeof(T) == typeof(Slider) ? "Slider" : ""));
     static string FirstPrompt => ((ContentManager.BlankoMaticContent)ContentManager.Instance.AllContent.Find(c => c.ID == "BM01")).Message;
 
     [Fact]
@@ -85,7 +81,7 @@ public class SettingsTests : IDisposable
             var key = name == "FullscreenMode" ? "Screenmanager Is Fullscreen mode" : name;
             Assert.Equal((toggle.isOn ? 1 : 0, toggle.isOn), ((int)Store[key], applied()));
         }
-        var music = Host.Get<AudioSource>(audio, "_MusicAudioSource");
+        var music = Kit.Get<AudioSource>(audio, "_MusicAudioSource");
         Assert.Equal((game.LetsPlayMode ? "Title (LPM)" : "Title", true), (music.clip.name, music.isPlaying));
 
         _Settings.SetPasswordToJoinSetting("1234");
@@ -134,7 +130,7 @@ public class SettingsTests : IDisposable
 
         Host.Click(toggle, _Settings.SetLanguageSetting);
         EngineHost.RunFor(0.4f);
-        Assert.True(Host.Get<Popup>(warning, "_Popup").HasFocus);
+        Assert.True(Kit.Get<Popup>(warning, "_Popup").HasFocus);
         warning.HandleNoClick();
         Assert.Equal((false, GameManager.LanguageSettings.English), (toggle.isOn, GameManager.Instance.CurrentLanguage));
         EngineHost.RunFor(0.4f);
@@ -184,7 +180,7 @@ public class SettingsTests : IDisposable
             var go = Make(typeof(T).Name, typeof(Toggle));
             go.SetActive(false);
             var piece = go.AddComponent<T>();
-            foreach (var (field, value) in fields) Host.Set(piece, field, value);
+            foreach (var (field, value) in fields) Kit.Put(piece, field, value);
             go.SetActive(true);
             return go.GetComponent<Toggle>();
         }
