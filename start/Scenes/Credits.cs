@@ -11,12 +11,7 @@ namespace Start
         {
             var canvas = Make("Canvas", null, typeof(RectTransform));
             var credits = Add<CreditsController>(Make("CreditsController"));
-            GameObject Icon(string name)
-            {
-                var icon = Make(name, canvas.transform, typeof(RectTransform));
-                icon.SetActive(false);
-                return icon;
-            }
+            GameObject Icon(string name) => Hidden(name, canvas.transform);
             credits.DesktopIcon = Icon("DesktopIcon");
             credits.PS4Icon = Icon("PS4Icon");
             credits.WiiUIcon = Icon("WiiUIcon");

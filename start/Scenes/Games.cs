@@ -99,13 +99,6 @@ namespace Start
             return game;
         }
 
-        static GameObject Hidden(string name, Transform parent, params System.Type[] components)
-        {
-            var go = Make(name, parent, components.Length > 0 ? components : new[] { typeof(RectTransform) });
-            go.SetActive(false);
-            return go;
-        }
-
         static RectTransform Card(string name, Transform parent, float y, out TextMeshProUGUI text)
         {
             var card = Make(name, parent, typeof(RectTransform)).GetComponent<RectTransform>();

@@ -30,8 +30,7 @@ namespace Start
             Add<NavigationHelper>(lobby.UsersContainer).Selectable = lobby.QuitButton;
             lobby.UsersContainer.SetActive(false);
 
-            lobby.GeneratingRoomCodeText = Make("GeneratingRoomCodeText", canvas);
-            lobby.GeneratingRoomCodeText.SetActive(false);
+            lobby.GeneratingRoomCodeText = Hidden("GeneratingRoomCodeText", canvas);
 
             // The controller hints: each group hidden until the lobby picks one; its menu hint shows
             // after the intro, its submit hint until the title is left.
@@ -43,8 +42,7 @@ namespace Start
             }
             (GameObject, GameObject, GameObject) Hints(string name, string submit)
             {
-                var group = Make(name + "Group", canvas);
-                group.SetActive(false);
+                var group = Hidden(name + "Group", canvas);
                 return (group, Hint(name + "MenuButton", group.transform, false), Hint(name + submit, group.transform, true));
             }
             (lobby.KeyboardGroup, lobby.KeyboardMenuButton, lobby.KeyboardEnterButton) = Hints("Keyboard", "EnterButton");

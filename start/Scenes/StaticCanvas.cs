@@ -27,19 +27,13 @@ namespace Start
             Set(audio, "_SFX", new AudioManager.AudioEntry[0]);
 
             var loading = Add<LoadingScreen>(Make("LoadingScreen", canvas.transform, typeof(RectTransform)));
-            LoadingContainer Container(string name)
-            {
-                var container = Add<LoadingContainer>(Make(name, loading.transform, typeof(RectTransform)));
-                container.gameObject.SetActive(false);
-                return container;
-            }
+            LoadingContainer Container(string name) => Add<LoadingContainer>(Hidden(name, loading.transform));
             loading.BasicContainer = Container("BasicContainer");
             loading.SubTheTitleContainer = Container("SubTheTitleContainer");
             loading.ExtraExtraContainer = Container("ExtraExtraContainer");
             loading.BlankoMaticContainer = Container("BlankoMaticContainer");
             loading.SurveySaysController = Container("SurveySaysContainer");
-            loading.TVStatic = Make("TVStatic", loading.transform, typeof(RectTransform));
-            loading.TVStatic.SetActive(false);
+            loading.TVStatic = Hidden("TVStatic", loading.transform);
 
             Add<PopupManager>(Make("PopupManager"));
 
@@ -51,9 +45,7 @@ namespace Start
             var inactiveUsers = Add<InactiveUsersController>(inactive);
             MakePopup(inactive);
             inactiveUsers.UserContent = Make("Users", inactiveUsers.GetComponent<Popup>().Container, typeof(RectTransform)).transform;
-            var template = Make("UserTemplate", inactive.transform, typeof(RectTransform));
-            template.SetActive(false);
-            inactiveUsers.UserTemplate = Add<UserScore>(template);
+            inactiveUsers.UserTemplate = Add<UserScore>(Hidden("UserTemplate", inactive.transform));
 
             BuildMenu(canvas.transform);
 
