@@ -273,6 +273,7 @@ public class GameManager : Singleton<GameManager>
         // rejoin it.
         WebSocketsManager.Instance.DestroyRoom(false);
         UserManager.Instance.ClearAllUsers();
+        UserManager.Instance.ClearSpectators();
 
         // Request new room id so people can't rejoin a room
         WebSocketsManager.Instance.RequestNewRoom();

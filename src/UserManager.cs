@@ -66,12 +66,12 @@ public class UserManager : Singleton<UserManager>
 
     public User FindUser(string userID)
     {
-        return Users.Find(x => userID.Contains(x.ID));
+        return Users.Find(x => userID.Equals(x.ID));
     }
 
     public User FindDisconnectedUser(string userID)
     {
-        return _DisconnectedUsers.Find(x => userID.Contains(x.ID));
+        return _DisconnectedUsers.Find(x => userID.Equals(x.ID));
     }
 
     public User FindUserWithSocket(string socketID)
@@ -86,9 +86,12 @@ public class UserManager : Singleton<UserManager>
 
     public void PruneInactiveUsers()
     {
-        for (int i = 0; i < Users.Count; i++)
+        List<User> users = new List<User>(Users);
+        Users.RemoveAll(x => x.CurrentState == User.State.Disconnected);
+
+        for (int i = 0; i < users.Count; i++)
         {
-            User user = Users[i];
+            User user = users[i];
             if (user != null && user.CurrentState == User.State.Disconnected)
             {
                 _DisconnectedUsers.Add(user);
@@ -99,8 +102,6 @@ public class UserManager : Singleton<UserManager>
             }
 
         }
-
-        Users.RemoveAll(x => x.CurrentState == User.State.Disconnected);
     }
 
     public void ClearAllUsers()

@@ -374,6 +374,8 @@ public class WebSocketsManager : Singleton<WebSocketsManager>
                 }
 
                 _CachedSocket.Emit("game.requestRoom");
+                CurrentRoomState = RoomState.None;
+                currentTime = 0f;
             }
         }
 

@@ -122,26 +122,30 @@ public class LobbyTests
             World.RunRealTime(() => user.CurrentState == UserManager.User.State.Disconnected, 10f, "a leave");
             EngineHost.RunFor(0.1f);
         }
-        var (ana, cy) = (new Phone(), new Phone());
+        var (ana, ben, cy) = (new Phone(), new Phone(), new Phone());
         var anaUser = users.FindUser(ana.Join(room, "Ana"));
+        var benUser = users.FindUser(ben.Join(room, "Ben"));
         var cyUser = users.FindUser(cy.Join(room, "Cy"));
-        Assert.Equal(new[] { "Ana", "Cy" }, Badges().Select(b => b.NameText.text));
+        Assert.Equal(new[] { "Ana", "Ben", "Cy" }, Badges().Select(b => b.NameText.text));
         Assert.False(lobby.NoUsersText.gameObject.activeSelf);
 
         Leave(cy, cyUser);
-        var badge = Badges()[1];
+        var badge = Badges()[2];
         Assert.Same(badge.DisconnectedSprite, badge.TicketBG.sprite);
         Assert.False(badge.ScoreText.gameObject.activeSelf);
         cy = new Phone();
         RoomsTests.Rejoin(cy, cyUser.ID);
         EngineHost.RunFor(0.1f);
         Assert.Same(badge.ConnectedSprite, badge.TicketBG.sprite);
-        Assert.Equal(2, Badges().Length);
+        Assert.Equal(3, Badges().Length);
 
         Leave(cy, cyUser);
+        Assert.True(lobby.PlayButton.interactable);
         users.PruneInactiveUsers();
         EngineHost.RunFor(0.1f);
-        Assert.Equal(new[] { "Ana" }, Badges().Select(b => b.NameText.text));
+        Assert.Equal(new[] { "Ana", "Ben" }, Badges().Select(b => b.NameText.text));
+        Assert.False(lobby.PlayButton.interactable);
+        Leave(ben, benUser);
         Leave(ana, anaUser);
         users.PruneInactiveUsers();
         EngineHost.RunFor(0.1f);

@@ -71,7 +71,10 @@ public class RoomsTests
         string room = World.EnsureRoom();
         Users.ClearAllUsers();
         var phones = Enumerable.Range(0, 8).Select(_ => new Phone()).ToArray();
-        var ids = phones.Take(6).Select((p, i) => p.Join(room, "P" + i)).ToArray();
+        // IDs 1, 10, 11...: a lookup of "10" must not find "1".
+        var counter = typeof(UserManager).GetField("CurrentUserID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        counter.SetValue(null, 1);
+        var ids = phones.Take(6).Select((p, i) => { if (i == 1) counter.SetValue(null, 10); return p.Join(room, "P" + i); }).ToArray();
         var (extra, late) = (phones[6], phones[7]);
         Assert.Contains("maximum number of active", Refusal(extra, "user.joinRoom", "name", "P6"));
 
@@ -136,11 +139,17 @@ public class RoomsTests
         string first = World.EnsureRoom();
         using var phone = new Phone();
         phone.Join(first, "Ana");
+        GameManager.Instance.SpectatorMode = true;
+        using var watcher = new Phone();
+        Ask(watcher, "user.loginRoom", "game.spectatorJoinSuccess", "isSpectator", true);
         World.LoadScene("ExtraExtra");
         GameManager.Instance.IsInGame = true;
         GameManager.Instance.StartCoroutine(GameManager.Instance.BackToLobby());
         Ready("Lobby");
         string second = Sockets.RoomCode;
+        Ask(watcher, "user.loginRoom", "game.spectatorJoinSuccess", "isSpectator", true);
+        Users.ClearSpectators();
+        GameManager.Instance.SpectatorMode = false;
         Assert.NotEqual(first, second);
         Assert.Empty(Users.Users);
         Assert.False(GameManager.Instance.IsInGame);
@@ -183,6 +192,12 @@ public class RoomsTests
         Sockets.DestroyRoom(false);
         socket.Close();
         Sockets.RequestNewRoom();
+        // An answer without a room code: after Continue the new request's answer is awaited.
+        typeof(WebSocketsManager).GetMethod("MessageCallback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(Sockets, new object[] { new SocketIO.SocketIOEvent("server.requestedRoom", new JSONObject(JSONObject.Type.OBJECT)) });
+        Continue("Room Creation Failed");
+        EngineHost.RunFor(1.5f);
+        Assert.False(ErrorController.Instance.IsOpen);
         Continue("Room Creation Failed");
         Ready("ExtraExtra");
     }
