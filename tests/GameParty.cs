@@ -9,8 +9,6 @@ using UnityEngine.SceneManagement;
 
 sealed class Party : IDisposable
 {
-    /// <summary>💀, a glyph a test may put in the emoji font.</summary>
-    public const int Skull = 0x1F480;
     public readonly string Room;
     public readonly List<Phone> Phones = new List<Phone>();
     public readonly List<string> IDs = new List<string>();
@@ -98,7 +96,6 @@ sealed class Party : IDisposable
         gm.IsInGame = false;
         gm.NewPlayer = _NewPlayer;
         gm.IsFirstDecoy = _IsFirstDecoy;
-        gm.EmojiFont.characterDictionary.Remove(Skull);
         Round = 0;
         UnityEngine.Debug.isDebugBuild = false;
         foreach (var phone in Phones) phone.Dispose();

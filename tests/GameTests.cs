@@ -12,7 +12,6 @@ public class GameTests
     public void BlankoMaticPlaysFromThePromptThroughVotesAndScoresToTheNextGame()
     {
         using var party = new Party(4, GameManager.GameMode.Party, round: 3);
-        GameManager.Instance.EmojiFont.characterDictionary[Party.Skull] = new TMPro.TMP_Glyph();
         World.LoadScene("BlankoMatic");
         var game = Party.Game<BlankoMaticController>();
         Party.RunUntil(State.WaitForInput);
@@ -24,9 +23,9 @@ public class GameTests
         }
 
         party.Input(0, "💀💀💀💀💀💀");
-        party.Input(1, "Un tostador");
+        party.Input(1, @"AC\DC");
         party.Punt(2);
-        party.Input(3, "Un tostador");
+        party.Input(3, @"AC\DC");
         World.RunRealTime(() => Party.State != State.WaitForInput, 10f, "the answers");
         var shown = new List<string>();
         World.RunUntil(() => { shown.Add(game.InputText.text); return Party.State == State.WaitForVoting; }, 120f, "voting");
@@ -57,7 +56,7 @@ public class GameTests
         // Picked: +1000; picks the house: -250; punt picked: +500 (its voter -250). Results by votes, ascending.
         Assert.Equal(new[] { 0, 1750, 500, -250 }, Enumerable.Range(0, 4).Select(i => party.User(i).Score));
         Assert.Equal(3, results.Count);
-        Assert.Equal("Un tostador", results.Last());
+        Assert.Equal(@"AC\DC", results.Last());
         Assert.Equal(4, Party.Round);
         party.AssertNoErrors();
     }

@@ -31,7 +31,6 @@ public class SettingsTests : IDisposable
     readonly Dictionary<string, object> _Saved;
     readonly string _File, _FileText;
     readonly bool _Fullscreen = Screen.fullScreen;
-    GameObject _Pieces;
 
     public SettingsTests()
     {
@@ -45,7 +44,6 @@ public class SettingsTests : IDisposable
     public void Dispose()
     {
         Host.CloseAllPopups();
-        if (_Pieces) UnityEngine.Object.Destroy(_Pieces);
         if (_FileText == null) File.Delete(_File); else File.WriteAllText(_File, _FileText);
         Store.Clear();
         foreach (var pair in _Saved) Store[pair.Key] = pair.Value;
@@ -81,6 +79,9 @@ public class SettingsTests : IDisposable
             var key = name == "FullscreenMode" ? "Screenmanager Is Fullscreen mode" : name;
             Assert.Equal((toggle.isOn ? 1 : 0, toggle.isOn), ((int)Store[key], applied()));
         }
+        // A second run reads the engine's preferences again from the data folder, as the settings do at start.
+        typeof(PlayerPrefs).GetField("_Values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Assert.Equal(Control<Toggle>("FullscreenMode").isOn ? 1 : 0, PlayerPrefs.GetInt("Screenmanager Is Fullscreen mode"));
         var music = Kit.Get<AudioSource>(audio, "_MusicAudioSource");
         Assert.Equal((game.LetsPlayMode ? "Title (LPM)" : "Title", true), (music.clip.name, music.isPlaying));
 
@@ -166,40 +167,28 @@ public class SettingsTests : IDisposable
     [Fact]
     public void LightsAndToggleImagesFollowSelectionAndValue()
     {
-        _Pieces = new GameObject("Pieces");
-        _Pieces.transform.SetParent(_Settings.GetComponent<Popup>().Container, false);
-        GameObject Make(string name, Type type)
+        var (family, fullscreen) = (Control<Toggle>("FamilyMode"), Control<Toggle>("FullscreenMode"));
+        var (light, toggle, lit) = (family.GetComponent<SettingsLight>(), family.GetComponent<SettingsToggle>(), fullscreen.GetComponent<SettingsFullscreen>());
+        var images = new Dictionary<string, Image>
         {
-            var go = new GameObject(name, type);
-            go.transform.SetParent(_Pieces.transform, false);
-            return go;
-        }
-        var images = new[] { "Off", "On", "ToggleOff", "ToggleOn", "OnOff", "OnOn" }.ToDictionary(n => n, n => Make(n, typeof(Image)).GetComponent<Image>());
-        Toggle Piece<T>(params (string, object)[] fields) where T : Component
-        {
-            var go = Make(typeof(T).Name, typeof(Toggle));
-            go.SetActive(false);
-            var piece = go.AddComponent<T>();
-            foreach (var (field, value) in fields) Kit.Put(piece, field, value);
-            go.SetActive(true);
-            return go.GetComponent<Toggle>();
-        }
-        var light = Piece<SettingsLight>(("_OffImage", images["Off"]), ("_OnImage", images["On"]));
-        var toggle = Piece<SettingsToggle>(("_OffImages", new[] { images["ToggleOff"] }), ("_OnImages", new[] { images["ToggleOn"] }));
-        var fullscreen = Piece<SettingsFullscreen>(("_OffImages", new Image[0]), ("_OnImages", new Image[0]), ("_OnOffImage", images["OnOff"]), ("_OnOnImage", images["OnOn"]));
+            ["Off"] = Kit.Get<Image>(light, "_OffImage"), ["On"] = Kit.Get<Image>(light, "_OnImage"),
+            ["ToggleOff"] = Kit.Get<Image[]>(toggle, "_OffImages").Single(), ["ToggleOn"] = Kit.Get<Image[]>(toggle, "_OnImages").Single(),
+            ["OnOff"] = Kit.Get<Image>(lit, "_OnOffImage"), ["OnOn"] = Kit.Get<Image>(lit, "_OnOnImage"),
+        };
         string Shown() => string.Join(" ", images.Where(i => i.Value.gameObject.activeSelf).Select(i => i.Key));
+        family.isOn = fullscreen.isOn = false;
         _Settings.OpenPopup(null);
         EngineHost.RunFor(0.4f);
         Assert.Equal("Off ToggleOff", Shown());
 
-        light.Select();
-        toggle.isOn = true;
+        family.Select();
+        family.isOn = true;
         Assert.Equal("On ToggleOn", Shown());
         fullscreen.Select();
         Assert.Equal("Off ToggleOn OnOff", Shown());
         fullscreen.isOn = true;
         Assert.Equal("Off ToggleOn OnOn", Shown());
-        light.Select();
+        family.Select();
         Assert.Equal("On ToggleOn", Shown());
 
         _Settings.GetComponent<Popup>().Close();

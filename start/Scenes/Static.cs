@@ -15,6 +15,10 @@ namespace Start
             var gameManager = Add<GameManager>(Make("GameManager"));
             Set(gameManager, "_EventSystem", eventSystem);
             gameManager.ClinkClips = new[] { Clip("Clink1"), Clip("Clink2"), Clip("Clink3") };
+            // The emoji font's glyph table: the emoji the code names.
+            gameManager.EmojiFont = new TMPro.TMP_FontAsset { name = "Emoji" };
+            foreach (string emoji in new[] { "💩", "🍑", "🍆", "💀" })
+                gameManager.EmojiFont.characterDictionary[char.ConvertToUtf32(emoji, 0)] = new TMPro.TMP_Glyph();
             Add<ContentManager>(Make("ContentManager"));
             Add<AchievementManager>(Make("AchievementManager"));
             var dlc = Add<DLCManager>(Make("DLCManager"));

@@ -10,6 +10,9 @@ namespace Start
         /// <summary>Every music ID the game plays, each with a plain and a Let's Play clip.</summary>
         public static readonly string[] MusicIDs = { "Title", "InactiveUsers", "STT_Title", "EE_Title", "BM_Title", "SS_Theme", "BM_Theme", "Extra Extra - Gameplay" };
 
+        /// <summary>The sounds the code plays by their name alone, each with a blank clip.</summary>
+        static readonly string[] SoundIDs = { "TVStatic", Sounds.Event.Generic.Bell, Sounds.Event.TPoints.Register, Sounds.Event.TPoints.Decoy };
+
         static void BuildStaticCanvas()
         {
             var canvas = Make("Canvas", null, typeof(RectTransform));
@@ -24,7 +27,7 @@ namespace Start
             for (int i = 0; i < MusicIDs.Length; i++)
                 music[i] = new AudioManager.MusicEntry { ID = MusicIDs[i], Clip = Clip(MusicIDs[i]), LPMClip = Clip(MusicIDs[i] + " (LPM)") };
             Set(audio, "_Music", music);
-            Set(audio, "_SFX", new AudioManager.AudioEntry[0]);
+            Set(audio, "_SFX", System.Array.ConvertAll(SoundIDs, id => new AudioManager.AudioEntry { ID = id, Clip = Clip(id) }));
 
             var loading = Add<LoadingScreen>(Make("LoadingScreen", canvas.transform, typeof(RectTransform)));
             LoadingContainer Container(string name) => Add<LoadingContainer>(Hidden(name, loading.transform));
@@ -85,14 +88,29 @@ namespace Start
         {
             var settings = Make("SettingsPopup", canvas, typeof(RectTransform));
             var popup = MakePopup(settings);
-            Toggle MakeToggle(string name) => Make(name, popup.Container, typeof(Toggle)).GetComponent<Toggle>();
-            Slider MakeSlider(string name) => Make(name, popup.Container, typeof(Slider)).GetComponent<Slider>();
+            // Each control lights up while selected (its light's images are blank placeholders); each
+            // toggle shows its off or on image, the fullscreen one its highlight by value too.
+            T Control<T>(string name) where T : Selectable
+            {
+                var go = Make(name, popup.Container, typeof(T));
+                Add<SettingsLight>(go);
+                return go.GetComponent<T>();
+            }
+            Toggle MakeToggle(string name)
+            {
+                var toggle = Control<Toggle>(name);
+                var images = name == "Fullscreen" ? Add<SettingsFullscreen>(toggle.gameObject) : Add<SettingsToggle>(toggle.gameObject);
+                Set(images, "_OffImages", new[] { Make("Off", toggle.transform, typeof(Image)).GetComponent<Image>() });
+                Set(images, "_OnImages", new[] { Make("On", toggle.transform, typeof(Image)).GetComponent<Image>() });
+                return toggle;
+            }
+            Slider MakeSlider(string name) => Control<Slider>(name);
             var controller = Add<SettingsController>(settings);
             Set(controller, "_FamilyModeToggle", MakeToggle("FamilyMode"));
             Set(controller, "_LetsPlayModeToggle", MakeToggle("LetsPlayMode"));
             Set(controller, "_SpectatorModeToggle", MakeToggle("SpectatorMode"));
             Set(controller, "_HouseAnswersToggle", MakeToggle("HouseAnswers"));
-            Set(controller, "_PasswordToJoinInputField", Make("Password", popup.Container, typeof(TMP_InputField)).GetComponent<TMP_InputField>());
+            Set(controller, "_PasswordToJoinInputField", Control<TMP_InputField>("Password"));
             Set(controller, "_MusicVolumeSlider", MakeSlider("MusicVolume"));
             Set(controller, "_SoundVolumeSlider", MakeSlider("SoundVolume"));
             Set(controller, "_VoiceOverToggle", MakeToggle("VoiceOver"));

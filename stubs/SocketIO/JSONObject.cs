@@ -1,7 +1,9 @@
 // Stand-in for the JSONObject class that comes with the engine's socket.io plugin: a small JSON
 // tree (objects keep their field order) with the members the game calls. Printing and parsing
-// hand on to System.Text.Json.
+// hand on to System.Text.Json. A string's `str` is its text as written in the JSON, escapes and all
+// (the game unescapes it where it needs), and goes out as written.
 using System.Collections.Generic;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 public class JSONObject
@@ -94,7 +96,7 @@ public class JSONObject
     {
         switch (_Type)
         {
-            case Type.STRING: return JsonValue.Create(str);
+            case Type.STRING: return JsonNode.Parse("\"" + str + "\"");
             case Type.NUMBER: return _Number == (long)_Number ? JsonValue.Create((long)_Number) : JsonValue.Create(_Number);
             case Type.BOOL: return JsonValue.Create(_Bool);
             case Type.ARRAY:
@@ -121,7 +123,8 @@ public class JSONObject
                 JSONObject a = new JSONObject(Type.ARRAY);
                 foreach (JsonNode item in array) a.Add(FromNode(item));
                 return a;
-            case JsonValue value when value.TryGetValue(out string s): return CreateStringObject(s);
+            case JsonValue value when value.TryGetValue(out JsonElement e) && e.ValueKind == JsonValueKind.String:
+                return CreateStringObject(e.GetRawText()[1..^1]);
             case JsonValue value when value.TryGetValue(out bool b): return new JSONObject(b);
             case JsonValue value: return new JSONObject(value.GetValue<double>());
             default: return new JSONObject(Type.NULL);

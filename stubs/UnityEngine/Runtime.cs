@@ -1,5 +1,5 @@
 // Stand-in for the engine's runtime services: MonoBehaviour, scenes (SceneManager), AsyncOperation,
-// Time, Application, Debug, Resources, PlayerPrefs and Screen.
+// Time, Application, Debug, Resources, PlayerPrefs (kept in the data folder) and Screen.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -156,11 +156,22 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(() => true);
     }
 
+    /// <summary>Kept between runs in PlayerPrefs.json in the data folder, read at first use.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> _Values = new Dictionary<string, object>();
-        public static int GetInt(string key) => _Values.TryGetValue(key, out var v) && v is int i ? i : 0;
-        public static void SetInt(string key, int value) => _Values[key] = value;
+        static Dictionary<string, int> _Values;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+        static Dictionary<string, int> Values => _Values ??= File.Exists(FilePath)
+            ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(FilePath))
+            : new Dictionary<string, int>();
+
+        public static int GetInt(string key) => Values.TryGetValue(key, out int i) ? i : 0;
+
+        public static void SetInt(string key, int value)
+        {
+            Values[key] = value;
+            File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(_Values));
+        }
     }
 
     public static class Screen
