@@ -77,7 +77,7 @@ public class AudioTests
         try
         {
             // The scene's table holds each sound the code plays by name alone.
-            foreach (string name in new[] { "TVStatic", "Bell", "Register", "Decoy" }) audio.PlaySound(name);
+            foreach (string name in new[] { "TVStatic", "Bell", "Register", "Decoy", "Buzzer" }) audio.PlaySound(name);
             Assert.Empty(logged);
             Kit.Put(audio, "_SFX", new[] { new AudioManager.AudioEntry { ID = "Bell", Clip = bell, Volume = 0.5f }, new AudioManager.AudioEntry { ID = "Blank" } });
             audio.SoundVolume = 0.8f;

@@ -11,7 +11,7 @@ namespace Start
         public static readonly string[] MusicIDs = { "Title", "InactiveUsers", "STT_Title", "EE_Title", "BM_Title", "SS_Theme", "BM_Theme", "Extra Extra - Gameplay" };
 
         /// <summary>The sounds the code plays by their name alone, each with a blank clip.</summary>
-        static readonly string[] SoundIDs = { "TVStatic", Sounds.Event.Generic.Bell, Sounds.Event.TPoints.Register, Sounds.Event.TPoints.Decoy };
+        static readonly string[] SoundIDs = { "TVStatic", Sounds.Event.Generic.Bell, Sounds.Event.TPoints.Register, Sounds.Event.TPoints.Decoy, "Buzzer" };
 
         static void BuildStaticCanvas()
         {
