@@ -193,8 +193,7 @@ public class RoomsTests
         socket.Close();
         Sockets.RequestNewRoom();
         // An answer without a room code: after Continue the new request's answer is awaited.
-        typeof(WebSocketsManager).GetMethod("MessageCallback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(Sockets, new object[] { new SocketIO.SocketIOEvent("server.requestedRoom", new JSONObject(JSONObject.Type.OBJECT)) });
+        Host.Call(Sockets, "MessageCallback", new SocketIO.SocketIOEvent("server.requestedRoom", new JSONObject(JSONObject.Type.OBJECT)));
         Continue("Room Creation Failed");
         EngineHost.RunFor(1.5f);
         Assert.False(ErrorController.Instance.IsOpen);

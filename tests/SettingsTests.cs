@@ -12,7 +12,7 @@ using Xunit;
 // What a scene file or the event system would reach: private fields and handlers, the popup stack.
 static class Host
 {
-    public static object Call(object o, string name) => o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, null);
+    public static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
 
     // A click on a toggle: it flips, and the scene's listener hands its value to the handler.
     public static void Click(Toggle toggle, Action<bool> handler) { toggle.isOn = !toggle.isOn; handler(toggle.isOn); }
