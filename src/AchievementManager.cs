@@ -55,8 +55,11 @@ public class AchievementManager : Singleton<AchievementManager> {
     public void SendEvent(string eventName, Dictionary<string, object> eventParameters = null) {
 
         // eventName must match a loaded event's name exactly; string.Equals here is ordinal and
-        // case-sensitive.
+        // case-sensitive. A name that matches none does nothing.
         Event currentEvent = FindEvent(eventName);
+        if (currentEvent == null) {
+            return;
+        }
         for (int i = 0; i < currentEvent.Triggers.Count; i++) {
             SteamManager.SetAchievement(currentEvent.Triggers[i].Name);
             SteamManager.StoreStatistics();
@@ -241,8 +244,9 @@ public class AchievementManager : Singleton<AchievementManager> {
 
                 JsonData sonyID;
                 if (GameUtils.ParseJson(jsonData, "sonyID", out sonyID)) {
-                    // The cast needs an integer JSON value; any other kind throws instead of
-                    // returning false.
+                    // A present but non-integer sonyID fails the entry.
+                    if (!sonyID.IsInt)
+                        return false;
                     SonyID = (int)sonyID;
                 }
 

@@ -122,7 +122,7 @@ public static class SteamManager {
     }
     /// <summary>
     /// statToUpdate stays null if id has no entry in _Stats, and the SetStat line then throws. The
-    /// value written is the cached IntValue plus one, which is only current after stats have been
+    /// cached IntValue is raised by one and written, so it is only current after stats have been
     /// received.
     /// </summary>
     public static void IncrementStatistic(SteamStat id) {
@@ -133,7 +133,7 @@ public static class SteamManager {
                 break;
             }
         }
-        SteamUserStats.SetStat(statToUpdate.StatID.ToString(), statToUpdate.IntValue + 1);
+        SteamUserStats.SetStat(statToUpdate.StatID.ToString(), ++statToUpdate.IntValue);
     }
     public static void SetStatistic(SteamStat id, int value) {
         Statistic statToUpdate = null;
@@ -143,6 +143,7 @@ public static class SteamManager {
                 break;
             }
         }
+        statToUpdate.IntValue = value;
         SteamUserStats.SetStat(statToUpdate.StatID.ToString(), value);
     }
     /// <summary>
@@ -157,6 +158,10 @@ public static class SteamManager {
 
     public static void IncrementStatistic(string statisticName, float addValue) {
         Statistic statToModify = FindStatistic(statisticName);
+        if (statToModify.Type == ValueType.Int) {
+            IncrementStatistic(statisticName, (int)System.Math.Round(addValue));
+            return;
+        }
         statToModify.FloatValue += addValue;
         SteamUserStats.SetStat(statisticName, statToModify.FloatValue);
     }

@@ -23,9 +23,19 @@ public class AchievementTests
         Assert.Equal(1, Stat("LOL_AWARDS"));
         Assert.True(Achieved("UYW_WITS"));
         Assert.False(Achieved("UYW_GROSS"));
+        achievements.SendEvent("NO_SUCH_EVENT", null);
+
+        // The cache follows each write, so repeated increments and one after a set all count.
+        SteamManager.IncrementStatistic(SteamManager.SteamStat.EWW_AWARDS);
+        SteamManager.IncrementStatistic(SteamManager.SteamStat.EWW_AWARDS);
+        Assert.Equal(2, Stat("EWW_AWARDS"));
+        SteamManager.SetStatistic(SteamManager.SteamStat.EWW_AWARDS, 5);
+        SteamManager.IncrementStatistic("EWW_AWARDS", 1);
+        Assert.Equal(6, Stat("EWW_AWARDS"));
 
         achievements.ResetAchievementProgress();
         Assert.Equal(0, Stat("LOL_AWARDS"));
+        Assert.Equal(0, Stat("EWW_AWARDS"));
         Assert.False(Achieved("UYW_WITS"));
     }
 
