@@ -64,8 +64,7 @@ public class BlankOWheel : MonoBehaviour
             _Timer += Time.deltaTime;
             if (_Timer >= StopTime)
             {
-                // _Timer is not cleared here, but the Forward and Rewinding branches keep adding
-                // to it, so it carries the time over StopTime.
+                _Timer = 0f;
                 _State = ((_LastState == State.Forward) ? State.Rewinding : State.Forward);
             }
         }

@@ -386,7 +386,7 @@ public abstract class GameController : MonoBehaviour
                         for (int i = 0; i < userInput.Value.Length; i++)
                         {
                             // Check to see if this is a surrogate (emoji) pair 
-                            if (char.IsHighSurrogate(userInput.Value[i]) && char.IsLowSurrogate(userInput.Value[i + 1]))
+                            if (char.IsHighSurrogate(userInput.Value[i]) && i + 1 < userInput.Value.Length && char.IsLowSurrogate(userInput.Value[i + 1]))
                             {
                                 int utf32 = char.ConvertToUtf32(userInput.Value[i], userInput.Value[i + 1]);
                                 i++; // Address the surrogate pair has as one character
@@ -726,6 +726,10 @@ public abstract class GameController : MonoBehaviour
         {
             case "user.sendInput":
                 string messageSenderInput = jsonObject["userID"].str;
+                if (Singleton<UserManager>.Instance.FindUser(messageSenderInput) == null)
+                {
+                    break;
+                }
                 string messageValueInput = Regex.Unescape(jsonObject["answer"].str);
                 if (CapitalizeAnswers)
                 {
@@ -742,6 +746,10 @@ public abstract class GameController : MonoBehaviour
                 break;
             case "user.sendPunt":
                 string messageSenderPunt = jsonObject["userID"].str;
+                if (Singleton<UserManager>.Instance.FindUser(messageSenderPunt) == null)
+                {
+                    break;
+                }
                 HandleAnswerPunted(messageSenderPunt);
                 HandlePostAnswerReceived(messageSenderPunt);
                 Singleton<AudioManager>.Instance.PlaySound(Sounds.Event.UI.Clink, Singleton<GameManager>.Instance.ClinkClips);
@@ -962,6 +970,8 @@ public abstract class GameController : MonoBehaviour
             _CurrentRound += 1;
             _CurrentTimeElapsed = 0;
             _TimeElapsedCheck = false;
+            _ThirtySecondWarningPlayed = false;
+            _FifteenSecondWarningPlayed = false;
 
             if (_TickingSound != null)
             {

@@ -169,6 +169,7 @@ public class LobbyController : Singleton<LobbyController> {
 		}
         switch (controller.type) {
             case ControllerType.Keyboard:
+            default:
 	            KeyboardGroup.SetActive(true);
                 break;
             case ControllerType.Joystick:
@@ -335,9 +336,10 @@ public class LobbyController : Singleton<LobbyController> {
 		Singleton<GameManager>.Instance.CurrentMode = GameManager.GameMode.None;
 
 		UsersContainer.SetActive(false);
-		// The tips loop never ends by itself and must be stopped when leaving party mode. This
-		// assumes HandlePartyModeClick ran first, since _TipsCoroutine is set there.
+		// The tips and impatient voice-over loops must be stopped when leaving party mode. This
+		// assumes HandlePartyModeClick ran first, since both are set there.
 		StopCoroutine(_TipsCoroutine);
+		StopCoroutine(_ImpatientVOCoroutine);
 		LogoZoomedOut.SetActive(true);
 
 		ConsoleRotate.Play("LobbyConsoleRotateOut");
@@ -484,8 +486,9 @@ public class LobbyController : Singleton<LobbyController> {
 	}
 
 	private void RefreshPlayButton() {
-		// Counts all users, disconnected ones included, against MinimumUsers.
-		if(Singleton<UserManager>.Instance.Users.Count < Singleton<UserManager>.Instance.MinimumUsers) {
+		// Counts all users, disconnected ones included, against MinimumUsers. Play belongs to party
+		// mode and stays off outside it.
+		if(Singleton<UserManager>.Instance.Users.Count < Singleton<UserManager>.Instance.MinimumUsers || Singleton<GameManager>.Instance.CurrentMode != GameManager.GameMode.Party) {
 			TogglePlayButton(false);
 			return;
 		}

@@ -245,6 +245,10 @@ public class SurveySaysController : GameController
 
                 // Bridges the end of the tutorial voice-over before the first prompt appears.
                 yield return Yielders.Seconds(1); // Allow SURVYEY SAYS VO to finish acting
+                if (_TutorialSkip)
+                {
+                    yield break;
+                }
 
                 ChangeState(State.RevealPrompt);
                 break;

@@ -158,9 +158,9 @@ public class UserManager : Singleton<UserManager>
             jsonObject.GetField(ref isSpectator, "isSpectator");
 
             string password = "";
-            jsonObject.GetField(ref password, "isSpectator");
+            jsonObject.GetField(ref password, "password");
 
-            if (isSpectator || !String.IsNullOrEmpty(password))
+            if (isSpectator)
             {
                 if (Spectators.Count < MaximumSpectatorCount)
                 {
@@ -193,7 +193,7 @@ public class UserManager : Singleton<UserManager>
             else
             {
                 // check that the correct password was given
-                String receivedPassword = jsonObject["password"].str;
+                String receivedPassword = password;
                 if (GameManager.Instance.PasswordToJoin.Equals(receivedPassword))
                 {
                     JSONObject jsonReply = GenerateUserState();
@@ -211,7 +211,7 @@ public class UserManager : Singleton<UserManager>
             User inactivatedUser = null;
             if (jsonObject.HasField("inactiveID"))
             {
-                inactivatedUser = Users.Find(x => x.ID == jsonObject["inactiveID"].str && x.CurrentState == User.State.Disconnected);
+                inactivatedUser = Users.Find(x => x.ID == jsonObject["inactiveID"].str);
             }
 
             // has the room reached its maximum user capacity?

@@ -34,6 +34,10 @@ public class GameRulesTests
         EngineHost.RunFor(20f);
         Assert.False(game.Timer.gameObject.activeSelf);
 
+        // Input and punts from an ID the room doesn't know are dropped.
+        var stranger = new Dictionary<string, object> { ["room"] = party.Room, ["userID"] = "999", ["answer"] = "Nadie" };
+        party.Phones[0].Emit("user.sendInput", stranger);
+        party.Phones[0].Emit("user.sendPunt", stranger);
         party.Input(0, "Una tortuga");
         World.RunRealTime(() => game.Timer.gameObject.activeSelf, 10f, "the timer");
         Assert.Equal(30, RunInputOut(game.Timer));

@@ -93,6 +93,12 @@ public class LobbyTests
             phones[i].Join(room, "P" + i);
         }
         Assert.True(lobby.PlayButton.interactable);
+        // A player joining in the main menu leaves Play off there.
+        lobby.HandleQuitClick();
+        using var fourth = new Phone();
+        fourth.Join(room, "P3");
+        Assert.False(lobby.PlayButton.interactable);
+        lobby.HandlePartyModeClick();
         gm.IsFirstSession = true;
         lobby.HandlePlayClick();
         EngineHost.RunFor(0.1f);

@@ -91,6 +91,9 @@ public class RoomsTests
         Assert.Equal(5, (int)state["activeUsers"]);
         Assert.Equal(ids[1], Rejoin(late, ids[1]));
         Assert.Equal(6, Users.Users.Count(u => u.CurrentState == State.Active));
+        // A still-active player's phone reconnecting gets in although the room is full.
+        using var again = new Phone();
+        Assert.Equal(ids[2], (string)Ask(again, "user.joinRoom", "game.userJoinSuccess", "inactiveID", ids[2], "reconnect", true)["userID"]);
         foreach (var phone in phones) phone.Dispose();
         Users.ClearAllUsers();
     }

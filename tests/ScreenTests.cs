@@ -154,12 +154,12 @@ public class ScreenTests
         Kit.Run(0.3f); // 1.25 s in: the wheel has stopped, the circle is on its way
         Assert.Equal(new[] { 10f, 285f, 700f }, new[] { wheel.transform.localEulerAngles.z, skull.transform.localEulerAngles.z, circle.transform.localPosition.x }.Select(v => (float)Math.Round(v, 1)));
         Assert.Equal(new[] { 0 }, Shown());
-        Kit.Run(0.75f); // 2 s in: rewound at four times the speed; the circle wrapped round
-        Assert.True(Math.Abs(wheel.transform.localEulerAngles.z % 360f) < 0.1f && Math.Abs(circle.transform.localPosition.x + 240f) < 0.1f);
+        Kit.Run(0.75f); // 2 s in: rewinding at four times the speed; the circle wrapped round
+        Assert.True(Math.Abs(wheel.transform.localEulerAngles.z - 350f) < 0.1f && Math.Abs(circle.transform.localPosition.x + 240f) < 0.1f);
         Assert.Equal(new[] { 2 }, Shown());
         sequence.Deactivate();
-        Kit.Run(0.9f); // forward again, the stop's time carried over; the sequence stays stopped
-        Assert.True(Math.Abs(wheel.transform.localEulerAngles.z - 5f) < 0.1f && Shown().SequenceEqual(new[] { 2 }));
+        Kit.Run(0.9f); // forward again after a whole stop; the sequence stays stopped
+        Assert.True(Math.Abs(wheel.transform.localEulerAngles.z - 341.5f) < 0.1f && Shown().SequenceEqual(new[] { 2 }));
         Kit.Destroy(root);
     }
 
