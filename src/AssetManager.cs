@@ -126,10 +126,10 @@ public class AssetManager : Singleton<AssetManager>
     public IEnumerator DownloadManifestAndWait()
     {
         // A request is already in flight, so poll for its result instead of downloading the
-        // manifest twice.
+        // manifest twice; a failed request ends the wait too.
         if (this._WasManifestRequested)
         {
-            while (this._AssetBundleManifest == null)
+            while (this._AssetBundleManifest == null && this._WasManifestRequested)
             {
                 yield return null;
             }
@@ -280,11 +280,6 @@ public class AssetManager : Singleton<AssetManager>
     {
         if (this.UsingAssetBundles)
         {
-            while (this._AssetBundleManifest == null)
-            {
-                yield return null;
-            }
-
             if (this._LoadedAssetBundles.Contains(assetBundleContainer))
             {
                 yield break;
@@ -302,6 +297,13 @@ public class AssetManager : Singleton<AssetManager>
                 this._LoadingAssetBundles.Add(assetBundleContainer);
             }
 
+            // Listed as loading before the manifest wait, so a request meanwhile finds this
+            // container instead of making a second one.
+            while (this._AssetBundleManifest == null)
+            {
+                yield return null;
+            }
+
             string[] assetBundleDependencies = this._AssetBundleManifest.GetAllDependencies(assetBundleContainer.Name);
             for (int i = 0; i < assetBundleDependencies.Length; ++i)
             {
@@ -309,7 +311,8 @@ public class AssetManager : Singleton<AssetManager>
                 // request for the same bundle adds a reference.
                 AssetBundleContainer dependentAssetBundleContainer = this.LoadAssetBundle(this.RemapName(assetBundleDependencies[i]), Scope.Dependent, suppressDownloadWarning);
 
-                while (!dependentAssetBundleContainer.IsLoaded)
+                // A dependency that failed leaves the loading list without a bundle; the wait ends.
+                while (!dependentAssetBundleContainer.IsLoaded && this._LoadingAssetBundles.Contains(dependentAssetBundleContainer))
                 {
                     yield return null;
                 }

@@ -335,19 +335,23 @@ public class AudioManager : Singleton<AudioManager> {
 
     private void HandleLetsPlayModeChanged() {
         // The mode has already changed, so the playing clip is looked up in the opposite column.
-        // First throws if it has no entry there. Play restarts the new clip from its start.
+        // First throws if it has no entry there. Play restarts the new clip from its start, at the
+        // new mode's volume.
         if (_MusicAudioSource.clip && _MusicAudioSource.isPlaying) {
             MusicEntry entry = null;
             if (Singleton<GameManager>.Instance.LetsPlayMode) {
                 entry =
                     _Music.First(q => q.Clip == _MusicAudioSource.clip);
                 _MusicAudioSource.clip = entry.LPMClip;
+                _BaseMusicVolume *= entry.LPMVolume / entry.Volume;
             } else {
                 entry =
                     _Music.First(q => q.LPMClip == _MusicAudioSource.clip);
                 _MusicAudioSource.clip = entry.Clip;
+                _BaseMusicVolume *= entry.Volume / entry.LPMVolume;
             }
 
+            _MusicAudioSource.volume = _BaseMusicVolume * MusicVolume;
             _MusicAudioSource.Play();
         }
     }

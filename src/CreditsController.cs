@@ -81,6 +81,11 @@ public class CreditsController : MonoBehaviour
 		{
 			yield return null;
 		}
+		// A Pause during the countdown has already gone back to the lobby.
+		if (_BackToLobby)
+		{
+			yield break;
+		}
 		yield return Player.Play(CreditsPath, false, false);
 		yield return Yielders.Seconds(1f);
 		while (Player.IsPlaying)

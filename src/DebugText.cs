@@ -31,7 +31,7 @@ public class DebugText : Singleton<DebugText>
 		base.OnWillBeDestroyed();
 		// Unsubscribe is safe even if Init never subscribed, since removing an absent handler does
 		// nothing.
-		if (Debug.isDebugBuild)
+		if (OverrideDebug || Debug.isDebugBuild)
 		{
 			Application.logMessageReceived -= HandleLog;
 		}

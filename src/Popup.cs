@@ -34,8 +34,7 @@ public class Popup : MonoBehaviour
             _Closing = false;
 
             PopupWillOpen(this);
-            // Registered before the backdrop is shown, because the manager hides the new top's
-            // backdrop.
+            // The manager hides the backdrop of the popup below this one.
             PopupManager.Instance.PopupOpened(this);
 
             if (Backdrop)

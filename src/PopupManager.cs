@@ -30,9 +30,10 @@ public class PopupManager : Singleton<PopupManager>
 
 	public void PopupOpened(Popup popup)
 	{
+		// Hides the backdrop of the popup below; the new one shows its own.
+		SetTopPopupBackdropActive(false);
 		_OpenPopups.Push(popup);
 		_ActivePopup = popup;
-		SetTopPopupBackdropActive(false);
 	}
 
 	public void PopupClosed()

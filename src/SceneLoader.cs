@@ -41,9 +41,9 @@ public class SceneLoader : Singleton<SceneLoader> {
 		// Kills all tweens first so none run on objects from unloaded scenes.
 		DG.Tweening.DOTween.KillAll(false);
 
-		// Static and StaticCanvas stay loaded. Unloading while counting up can skip scenes, since
-		// sceneCount falls as each one goes.
-		for(int i = 0; i < SceneManager.sceneCount; ++i) {
+		// Static and StaticCanvas stay loaded. Counting down, since sceneCount falls as each one
+		// goes.
+		for(int i = SceneManager.sceneCount - 1; i >= 0; --i) {
             Scene scene = SceneManager.GetSceneAt(i);
             if(scene.isLoaded && !scene.name.Equals("Static") && !scene.name.Equals("StaticCanvas")) {
                 AsyncOperation aop = SceneManager.UnloadSceneAsync(scene.name);

@@ -17,7 +17,11 @@ public class SettingsToggle : MonoBehaviour
     private void OnDestroy()
     {
         // A new delegate for the same method and target still matches the listener added in Start.
-        this._Toggle.onValueChanged.RemoveListener(new UnityEngine.Events.UnityAction<bool>(this.HandleValueChanged));
+        // Destroyed before Start ever ran, the toggle was never fetched.
+        if (this._Toggle != null)
+        {
+            this._Toggle.onValueChanged.RemoveListener(new UnityEngine.Events.UnityAction<bool>(this.HandleValueChanged));
+        }
     }
     protected virtual void HandleValueChanged(bool newValue)
     {

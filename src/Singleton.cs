@@ -23,8 +23,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         get
         {
-            // The flag is set when any instance of T is destroyed, not only on quit. From then on
-            // every caller gets null for the rest of the run.
+            // The flag is set on quit. From then on every caller gets null for the rest of the run.
             if (_ApplicationIsQuitting)
             {
                 Debug.LogWarning("[Singleton] Instance '" + typeof(T) +
@@ -88,11 +87,17 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     /// </summary>
     void OnDestroy()
     {
-        // Destroying the instance in any way, such as a scene unload, blocks Instance from then
-        // on.
-        _ApplicationIsQuitting = true;
-
+        // An instance destroyed while the game runs, such as by a scene unload, is found or made
+        // again by the next Instance.
         OnWillBeDestroyed();
+    }
+
+    /// <summary>
+    /// OnApplicationQuit function from Unity's MonoBehaviour
+    /// </summary>
+    void OnApplicationQuit()
+    {
+        _ApplicationIsQuitting = true;
     }
 
     #endregion

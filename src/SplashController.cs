@@ -37,7 +37,6 @@ public class SplashController : MonoBehaviour
 
         #region UYW
         yield return this.SplashMovie.Play(SplashController.PublisherMoviePath, false, true);
-        yield return this.SplashMovie.Play(SplashController.PublisherMoviePath, false, true);
         yield return (this.TitleSplash.DOFade(1f, 0.5f) as Tween).WaitForCompletion();
 
         // Skips the remaining publisher movie on button press.

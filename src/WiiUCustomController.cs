@@ -24,13 +24,10 @@ public class WiiUCustomController : MonoBehaviour {
     private bool _Initialized;
 
     /// <summary>
-    /// Subscribes to InputSourceUpdateEvent before the controller lookup, so if no controller is
-    /// found the handlers still run and dereference a null _Controller.
+    /// Subscribes to InputSourceUpdateEvent only once the controller is found.
     /// </summary>
     private void Initialize() {
         Debug.Log("[WiiU] Initializing ReWired");
-
-        ReInput.InputSourceUpdateEvent += OnInputSourceUpdate;
 
         Player firstPlayer = ReInput.players.GetPlayer(0);
 
@@ -39,6 +36,8 @@ public class WiiUCustomController : MonoBehaviour {
 
         if(_Controller == null)
             Debug.LogError("[WiiU] A matching controller was not found for: " + ControllerTag);
+        else
+            ReInput.InputSourceUpdateEvent += OnInputSourceUpdate;
 
         _Initialized = true;
     }
@@ -65,7 +64,11 @@ public class WiiUCustomController : MonoBehaviour {
     }
 
     private void Awake() {
-        Initialize();
+        if(ReInput.isReady)
+            Initialize();
+    }
+    private void OnDestroy() {
+        ReInput.InputSourceUpdateEvent -= OnInputSourceUpdate;
     }
     private void Update() {
         // Waits for Rewired to be ready before retrying initialization.

@@ -107,13 +107,14 @@ public class AssetTests
             assets.DownloadManifest();
             Assert.Contains("downloading asset bundle manifest", TakeErrors(errors, 1)[0]);
             Write("Standalone", @"{""manifest"": {""ui"": {""hash"": ""1"", ""dependencies"": [""common""]},
-                ""common"": {""hash"": ""2""}, ""extra"": {""hash"": ""3""}, ""later"": {}}}");
+                ""common"": {""hash"": ""2""}, ""extra"": {""hash"": ""3""}, ""later"": {}, ""hud"": {""dependencies"": [""gone""]}}}");
             Write("ui", @"{""assets"": {""Title"": ""Party"", ""Logo"": ""L""}, ""mainAsset"": ""Logo""}");
             Write("common", @"{""assets"": {""Font"": ""F""}}");
             assets.DownloadManifest();
 
             // Names are lowercased; the dependency is loaded first, with Dependent scope.
             var ui = assets.LoadAssetBundle("UI");
+            Assert.Same(ui, assets.LoadAssetBundle("ui"));
             Assert.Equal("ui", ui.Name);
             Assert.False(ui.IsLoaded);
             Assert.Null(ui.LoadAsset<TextAsset>("Title"));
@@ -147,6 +148,12 @@ public class AssetTests
             Assert.NotSame(later, retried);
             World.RunRealTime(() => retried.IsLoaded, 10f, "the retried bundle");
             Assert.False(later.IsLoaded);
+
+            // A dependency that fails is logged; the bundle that needs it loads all the same.
+            Write("hud", "{}");
+            var hud = assets.LoadAssetBundle("hud");
+            Assert.Contains("[gone]", TakeErrors(errors, 1)[0]);
+            World.RunRealTime(() => hud.IsLoaded, 10f, "the hud bundle");
 
             // A failed download is logged and retried; a downloaded one is not fetched again.
             Assert.Contains("downloading asset bundle with name [extra]", Download(assets, "Extra"));

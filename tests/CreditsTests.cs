@@ -64,13 +64,16 @@ public class CreditsTests
         Assert.NotEqual(room, WebSocketsManager.Instance.RoomCode);
     }
 
-    [Fact]
-    public void PauseStopsAndUnloadsTheMovieAndGoesBackOnce()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PauseStopsAndUnloadsTheMovieAndGoesBackOnce(bool duringCountdown)
     {
         World.EnsureRoom();
         RunCredits(3f, (credits, media, loads) =>
         {
-            World.RunUntil(() => media.MediaPath == CreditsController.CreditsPath, 10f, "the credits movie");
+            string movie = duringCountdown ? SubTheTitleController.CountdownMoviePath : CreditsController.CreditsPath;
+            World.RunUntil(() => media.MediaPath == movie, 10f, movie);
             EngineHost.RunFor(0.5f);
             World.Player.Press("Pause");
             EngineHost.RunFrame(0.05f);

@@ -24,11 +24,14 @@ public class LobbyTests
     [Fact]
     public void SubmitLeavesTheTitleConnectsShowsTheRoomCodeThenTheIntroAndTheMenu()
     {
+        World.LoadScene("Lobby");
         World.LoadScene("SubTheTitle");
         WebSocketsManager.Instance.DestroyRoom();
         World.Player.Press("None");
         World.LoadScene("Lobby");
         var lobby = Find();
+        // The lobby singleton unloaded before is found again in the new lobby.
+        Assert.Same(lobby, LobbyController.Instance);
         EngineHost.RunFor(4f);
         Assert.True(lobby.KeyboardGroup.activeSelf && lobby.KeyboardEnterButton.activeSelf);
         World.Player.Press("UISubmit");

@@ -123,6 +123,10 @@ public class MenuTests : IDisposable
         EngineHost.RunFrame(0.05f);
         Assert.True(EngineHost.HasQuit);
         EngineHost.UndoQuit();
+        // The engine's quit ends the run; here the run goes on, so each singleton's quit flag is put back.
+        foreach (var type in typeof(GameManager).Assembly.GetTypes())
+            if (type.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Singleton<>))
+                b.GetField("_ApplicationIsQuitting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         World.RunRealTime(() => !Kit.Get<bool>(WebSocketsManager.Instance, "_IsOpen"), 5f, "the socket to close");
     }
 }

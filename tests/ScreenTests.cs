@@ -46,10 +46,10 @@ public class ScreenTests
 
         b.Open(a.Navigation);
         Kit.Run(0.35f);
-        Assert.True(b.HasFocus && a.Backdrop.gameObject.activeSelf && b.Backdrop.gameObject.activeSelf);
+        Assert.True(b.HasFocus && !a.Backdrop.gameObject.activeSelf && b.Backdrop.gameObject.activeSelf);
         World.Player.Press("UICancel");
         EngineHost.RunFrame(0.05f);
-        Assert.True(b.IsOpen && !b.Backdrop.gameObject.activeSelf);
+        Assert.True(b.IsOpen && !b.Backdrop.gameObject.activeSelf && a.Backdrop.gameObject.activeSelf);
         Kit.Run(0.35f);
         Assert.False(b.IsOpen || b.Container.gameObject.activeSelf);
         Assert.True(a.IsOpen && a.HasFocus && Selected == a.Navigation.Selectable.gameObject);
@@ -327,15 +327,28 @@ public class ScreenTests
         World.Boot();
         var controllers = World.Player.controllers;
         var pad = (CustomController)controllers.GetControllerWithTag(ControllerType.Custom, WiiUCustomController.ControllerTag);
-        if (pad == null) controllers.AddController(pad = new CustomController(WiiUCustomController.ControllerTag));
+        int errors = EngineHost.Errors.Count;
+        if (pad == null)
+        {
+            // Without its controller the feed logs that once and feeds nothing.
+            var lone = Kit.Add<WiiUCustomController>();
+            EngineHost.RunFrame(0.05f);
+            Assert.Contains("not found", Assert.Single(EngineHost.Errors.Skip(errors)));
+            EngineHost.Errors.RemoveAt(errors);
+            Kit.Destroy(lone);
+            controllers.AddController(pad = new CustomController(WiiUCustomController.ControllerTag));
+        }
         var feed = Kit.Add<WiiUCustomController>();
         pad.SetButtonValue("A", true);
         pad.SetAxisValue("HorizontalAxis", 0.5f);
-        int errors = EngineHost.Errors.Count;
         EngineHost.RunFrame(0.05f);
         Assert.False(pad.ButtonValue("A"));
         Assert.Equal(0f, pad.AxisValue("HorizontalAxis"));
         Assert.Equal(errors, EngineHost.Errors.Count);
+        // Once destroyed, the feed writes nothing more.
         Kit.Destroy(feed);
+        pad.SetButtonValue("A", true);
+        EngineHost.RunFrame(0.05f);
+        Assert.True(pad.ButtonValue("A"));
     }
 }
