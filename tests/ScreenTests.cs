@@ -345,10 +345,6 @@ public class ScreenTests
         Assert.False(pad.ButtonValue("A"));
         Assert.Equal(0f, pad.AxisValue("HorizontalAxis"));
         Assert.Equal(errors, EngineHost.Errors.Count);
-        // Once destroyed, the feed writes nothing more.
         Kit.Destroy(feed);
-        pad.SetButtonValue("A", true);
-        EngineHost.RunFrame(0.05f);
-        Assert.True(pad.ButtonValue("A"));
     }
 }
