@@ -38,8 +38,7 @@ public class BasicGameController : GameController
 	{
 		yield return base.StartState(state);
 		// Base state handling finishes before the end-of-game reveal starts.
-		State state2 = state;
-		if (state2 == State.EndOfGame)
+		if (state == State.EndOfGame)
 		{
 			UnityEngine.Resources.UnloadUnusedAssets();
 			UserContent.gameObject.SetActive(false);

@@ -152,7 +152,7 @@ public class BlankoMaticController : BasicGameController
 		float deltaPosition = finalPosition - rectTransform.anchoredPosition.y;
 		for (int i = 0; i < numberOfMoves; i++)
 		{
-			float ptY = rectTransform.anchoredPosition.y + (deltaPosition / (float)numberOfMoves);
+			float ptY = rectTransform.anchoredPosition.y + (deltaPosition / numberOfMoves);
 			yield return rectTransform.DOAnchorPosY(ptY, 450f).SetSpeedBased(true).SetEase(Ease.Linear)
 				.WaitForCompletion();
             yield return Yielders.Seconds(0.2f);

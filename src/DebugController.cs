@@ -20,7 +20,7 @@ public class DebugController : MonoBehaviour
 		for (int i = 0; i < allContent.Count; i++)
 		{
 			ContentManager.Content content = allContent[i];
-			GameObject gameObject = Object.Instantiate(((Component)Template).gameObject);
+			GameObject gameObject = Object.Instantiate(Template.gameObject);
 			gameObject.transform.SetParent(Content,false);
 			gameObject.transform.localScale = Vector3.one;
 			DebugPromptButton component = gameObject.GetComponent<DebugPromptButton>();
@@ -28,7 +28,7 @@ public class DebugController : MonoBehaviour
 			component.OnClick += HandlePromptButtonClick;
 			_SpawnedPromptButtons.Add(component);
 		}
-		((Selectable)((Component)_SpawnedPromptButtons[0]).GetComponent<Button>()).Select();
+		_SpawnedPromptButtons[0].GetComponent<Button>().Select();
 		// Syncs the toggle to the current setting so opening the menu does not flip it.
 		HouseAnswerOverrideToggle.isOn = Singleton<GameManager>.Instance.HouseAnswerOverride;
 	}

@@ -7,7 +7,7 @@ public class DebugOnly : MonoBehaviour
 		// Any object carrying this is removed in non-debug builds.
 		if (!Debug.isDebugBuild)
 		{
-			Object.Destroy(((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		}
 	} 
 }

@@ -22,7 +22,7 @@ public class DebugText : Singleton<DebugText>
 		}
 		else
 		{
-			Object.Destroy(((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		}
 	}
 
@@ -51,6 +51,6 @@ public class DebugText : Singleton<DebugText>
 		{
 			str = str + _DebugText[i] + "\n";
 		}
-		((Component)this).GetComponent<TextMeshProUGUI>().text = str;
+		GetComponent<TextMeshProUGUI>().text = str;
 	}
 }

@@ -70,7 +70,7 @@ public class InactiveUsersController : Singleton<InactiveUsersController>
 	{
 		// The template may be inactive, so the copy is activated explicitly. SetParent with false
 		// keeps its local layout values.
-		GameObject userObject = (GameObject)Instantiate(UserTemplate.gameObject);
+		GameObject userObject = Instantiate(UserTemplate.gameObject);
 		userObject.SetActive(true);
 		userObject.transform.SetParent(UserContent, false);
 		userObject.transform.localScale = Vector3.one;

@@ -10,7 +10,7 @@ public class SettingsToggle : MonoBehaviour
     private void Start()
     {
         this._Toggle = base.GetComponent<Toggle>();
-        this._Toggle.onValueChanged.AddListener(new UnityEngine.Events.UnityAction<bool>(this.HandleValueChanged));
+        this._Toggle.onValueChanged.AddListener(this.HandleValueChanged);
         // Syncs images to the initial state, since onValueChanged only fires on changes.
         this.HandleValueChanged(this._Toggle.isOn);
     }
@@ -20,7 +20,7 @@ public class SettingsToggle : MonoBehaviour
         // Destroyed before Start ever ran, the toggle was never fetched.
         if (this._Toggle != null)
         {
-            this._Toggle.onValueChanged.RemoveListener(new UnityEngine.Events.UnityAction<bool>(this.HandleValueChanged));
+            this._Toggle.onValueChanged.RemoveListener(this.HandleValueChanged);
         }
     }
     protected virtual void HandleValueChanged(bool newValue)

@@ -37,7 +37,7 @@ public class SplashController : MonoBehaviour
 
         #region UYW
         yield return this.SplashMovie.Play(SplashController.PublisherMoviePath, false, true);
-        yield return (this.TitleSplash.DOFade(1f, 0.5f) as Tween).WaitForCompletion();
+        yield return this.TitleSplash.DOFade(1f, 0.5f).WaitForCompletion();
 
         // Skips the remaining publisher movie on button press.
         while (this.SplashMovie.IsPlaying && !buttonPressed)

@@ -193,8 +193,7 @@ public class UserManager : Singleton<UserManager>
             else
             {
                 // check that the correct password was given
-                String receivedPassword = password;
-                if (GameManager.Instance.PasswordToJoin.Equals(receivedPassword))
+                if (GameManager.Instance.PasswordToJoin.Equals(password))
                 {
                     JSONObject jsonReply = GenerateUserState();
                     WebSocketsManager.Instance.SendEvent("game.userState", jsonObject["id"].str, jsonReply);
