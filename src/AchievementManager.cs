@@ -135,9 +135,9 @@ public class AchievementManager : Singleton<AchievementManager> {
 
                     for (int i = 0; i < triggers.Count; i++) {
 
-                        AchievementTrigger newConstant = new AchievementTrigger();
-                        if (newConstant.LoadFromJSON(triggers[i])) {
-                            Triggers.Add(newConstant);
+                        AchievementTrigger newTrigger = new AchievementTrigger();
+                        if (newTrigger.LoadFromJSON(triggers[i])) {
+                            Triggers.Add(newTrigger);
                         }
                     }
                 }                

@@ -46,15 +46,15 @@ public class BasicGameController : GameController
 			int i;
 			for (i = 0; i < Singleton<UserManager>.Instance.Users.Count; i++)
 			{
-				UnityEngine.GameObject gameObject = UnityEngine.Object.Instantiate(UserTemplate);
-				gameObject.transform.SetParent(TotalScoreUserContent,false);
-				UserScore component = gameObject.GetComponent<UserScore>();
-				component.SetUser(Singleton<UserManager>.Instance.Users[i]);
+				UnityEngine.GameObject scoreObject = UnityEngine.Object.Instantiate(UserTemplate);
+				scoreObject.transform.SetParent(TotalScoreUserContent,false);
+				UserScore newScore = scoreObject.GetComponent<UserScore>();
+				newScore.SetUser(Singleton<UserManager>.Instance.Users[i]);
 				// Each card gets its index in the original user order, while the reveal below
 				// follows score order.
-				component.SetIndex(i);
-				component.HideUser(false);
-				totalUserScores.Add(component);
+				newScore.SetIndex(i);
+				newScore.HideUser(false);
+				totalUserScores.Add(newScore);
 			}
 			TotalScoreContainer.SetActive(value: true);
 			List<UserManager.User> sortedUsers = new List<UserManager.User>();

@@ -84,14 +84,14 @@ public class BlankoMaticController : BasicGameController
 			int currentIndex = 0;
 			// The answers are copied so the reveal walks a fixed snapshot of this round's input.
 			Answer[] inputArray = _UserInput[_CurrentRound].ToArray();
-			foreach (Answer inputPair2 in inputArray)
+			foreach (Answer answer in inputArray)
 			{
 				if (currentIndex == 0)
 				{
 					Singleton<AudioManager>.Instance.PlaySound(FirstAnswerClip, 1f);
 				}
-				yield return ShowMessage(inputPair2.Value, 4f);
-				yield return ResolveInput(inputPair2.User.ID);
+				yield return ShowMessage(answer.Value, 4f);
+				yield return ResolveInput(answer.User.ID);
 				// The last answer gets the plain paper-down sound; earlier ones get down-then-up
 				// for the next card.
 				if (currentIndex + 1 == inputArray.Length)
@@ -114,14 +114,14 @@ public class BlankoMaticController : BasicGameController
 			List<Answer> orderedAnswers = CalculateVoteOrderedInput();
 			yield return Singleton<AudioManager>.Instance.PlayVoiceOverAndWait("36.X", Singleton<GameManager>.Instance.GetVoteRevealVO());
 			int currentIndex = 0;
-			foreach (Answer inputPair4 in orderedAnswers)
+			foreach (Answer answer in orderedAnswers)
 			{
 				if (currentIndex == 0)
 				{
 					Singleton<AudioManager>.Instance.PlaySound(FirstAnswerClip, 1f);
 				}
-				yield return ShowMessage(inputPair4.Value, 1f);
-				yield return ResolveVote(inputPair4.User.ID);
+				yield return ShowMessage(answer.Value, 1f);
+				yield return ResolveVote(answer.User.ID);
 				if (currentIndex + 1 == orderedAnswers.Count)
 				{
 					Singleton<AudioManager>.Instance.PlaySound(PaperDownClip, 1f);

@@ -45,12 +45,12 @@ public class BookItController : BasicGameController
 			_ActiveContent = Singleton<ContentManager>.Instance.FindRandomContent(ContentManager.GameType.BookIt) as ContentManager.BookItContent;
 			// Each content ID needs its own Book prefab under Content/BookIt/<ID>/Book in
 			// Resources.
-			GameObject gameObject = Object.Instantiate(Resources.Load<GameObject>("Content/BookIt/" + _ActiveContent.ID + "/Book"));
-			gameObject.transform.SetParent(BookContainer.transform,false);
-			gameObject.transform.localScale = Vector3.one;
-			_ActiveBook = gameObject.GetComponent<RectTransform>();
-			_ActiveBookSprite = gameObject.GetComponentInChildren<Image>();
-			_ActiveBookTitle = gameObject.GetComponentInChildren<TextMeshProUGUI>();
+			GameObject bookObject = Object.Instantiate(Resources.Load<GameObject>("Content/BookIt/" + _ActiveContent.ID + "/Book"));
+			bookObject.transform.SetParent(BookContainer.transform,false);
+			bookObject.transform.localScale = Vector3.one;
+			_ActiveBook = bookObject.GetComponent<RectTransform>();
+			_ActiveBookSprite = bookObject.GetComponentInChildren<Image>();
+			_ActiveBookTitle = bookObject.GetComponentInChildren<TextMeshProUGUI>();
 			// Starts off-screen right so the first ShowBook slides it in.
 			_ActiveBook.anchoredPosition = RightPosition;
 			while (Singleton<LoadingScreen>.Instance.IsShowing)
@@ -76,10 +76,10 @@ public class BookItController : BasicGameController
 			break;
 		case State.RevealAnswers:
 		{
-			Answer[] array = _UserInput[_CurrentRound].ToArray();
-			foreach (Answer inputPair3 in array)
+			Answer[] inputArray = _UserInput[_CurrentRound].ToArray();
+			foreach (Answer answer in inputArray)
 			{
-				yield return ShowBook(inputPair3.Value, 4f);
+				yield return ShowBook(answer.Value, 4f);
 				yield return HideBook();
 			}
 			ChangeState(State.VotingCheck);
@@ -87,11 +87,11 @@ public class BookItController : BasicGameController
 		}
 		case State.RevealResults:
 		{
-			List<Answer> array2 = CalculateVoteOrderedInput();
-			foreach (Answer inputPair2 in array2)
+			List<Answer> orderedAnswers = CalculateVoteOrderedInput();
+			foreach (Answer answer in orderedAnswers)
 			{
-				yield return ShowBook(inputPair2.Value, 2f);
-				yield return ResolveVote(inputPair2.User.ID);
+				yield return ShowBook(answer.Value, 2f);
+				yield return ResolveVote(answer.User.ID);
 				yield return HideBook();
 			}
 			ChangeState(State.PostResults);

@@ -55,13 +55,13 @@ public class CreditsController : MonoBehaviour
 			break;
 		case ControllerType.Joystick:
 		{
-			string text = ((Joystick)controller).hardwareName.ToLower();
+			string hardwareName = ((Joystick)controller).hardwareName.ToLower();
 			// Unrecognised joysticks fall back to the Xbox 360 icon.
-			if (text.Contains("xbox") || text.Contains("xinput"))
+			if (hardwareName.Contains("xbox") || hardwareName.Contains("xinput"))
 			{
 				Xbox360Icon.SetActive(value: true);
 			}
-			else if (text.Contains("playstation") || text.Contains("ps4"))
+			else if (hardwareName.Contains("playstation") || hardwareName.Contains("ps4"))
 			{
 				PS4Icon.SetActive(value: true);
 			}

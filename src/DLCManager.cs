@@ -39,12 +39,12 @@ public class DLCManager : Singleton<DLCManager>
 	public void PurchaseDLC(string contentID)
 	{
 		// A content ID with no definition gives null here and the SteamAppID access throws.
-		DLCDefinition dLCDefinition = _DLCDefinitions.Find((DLCDefinition x) => x.ContentID.Equals(contentID));
+		DLCDefinition definition = _DLCDefinitions.Find((DLCDefinition x) => x.ContentID.Equals(contentID));
 		// The store page opens only through the Steam overlay; with the overlay disabled nothing
 		// happens.
 		if (SteamUtils.IsOverlayEnabled())
 		{
-			SteamFriends.ActivateGameOverlayToStore(new AppId_t(dLCDefinition.SteamAppID), EOverlayToStoreFlag.k_EOverlayToStoreFlag_None);
+			SteamFriends.ActivateGameOverlayToStore(new AppId_t(definition.SteamAppID), EOverlayToStoreFlag.k_EOverlayToStoreFlag_None);
 		}
 	}
 
@@ -57,10 +57,10 @@ public class DLCManager : Singleton<DLCManager>
 	{
 		// Matches on the raw app ID; a download for an app not in the list gives null and the
 		// ContentID access throws.
-		DLCDefinition dLCDefinition = _DLCDefinitions.Find((DLCDefinition x) => x.SteamAppID.Equals(appID.m_AppId));
+		DLCDefinition definition = _DLCDefinitions.Find((DLCDefinition x) => x.SteamAppID.Equals(appID.m_AppId));
 		if (this.OnDLCPurchased != null)
 		{
-			this.OnDLCPurchased(dLCDefinition.ContentID);
+			this.OnDLCPurchased(definition.ContentID);
 		}
 	}
 }

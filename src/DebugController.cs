@@ -20,13 +20,13 @@ public class DebugController : MonoBehaviour
 		for (int i = 0; i < allContent.Count; i++)
 		{
 			ContentManager.Content content = allContent[i];
-			GameObject gameObject = Object.Instantiate(Template.gameObject);
-			gameObject.transform.SetParent(Content,false);
-			gameObject.transform.localScale = Vector3.one;
-			DebugPromptButton component = gameObject.GetComponent<DebugPromptButton>();
-			component.SetData(content);
-			component.OnClick += HandlePromptButtonClick;
-			_SpawnedPromptButtons.Add(component);
+			GameObject buttonObject = Object.Instantiate(Template.gameObject);
+			buttonObject.transform.SetParent(Content,false);
+			buttonObject.transform.localScale = Vector3.one;
+			DebugPromptButton promptButton = buttonObject.GetComponent<DebugPromptButton>();
+			promptButton.SetData(content);
+			promptButton.OnClick += HandlePromptButtonClick;
+			_SpawnedPromptButtons.Add(promptButton);
 		}
 		_SpawnedPromptButtons[0].GetComponent<Button>().Select();
 		// Syncs the toggle to the current setting so opening the menu does not flip it.

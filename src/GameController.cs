@@ -320,9 +320,9 @@ public abstract class GameController : MonoBehaviour
                 UserContent.anchoredPosition = new Vector2(UserContent.anchoredPosition.x, TICKET_SHOW_POSITION);
                 ResetUserScoreElements();
 
-                JSONObject json2 = new JSONObject(JSONObject.Type.OBJECT);
+                JSONObject voteRequest = new JSONObject(JSONObject.Type.OBJECT);
                 JSONObject options = new JSONObject(JSONObject.Type.ARRAY);
-                json2.AddField("options", options);
+                voteRequest.AddField("options", options);
 
                 foreach (Answer userInput in _UserInput[_CurrentRound])
                 {
@@ -335,12 +335,12 @@ public abstract class GameController : MonoBehaviour
 
                 for (int i = 0; i < Singleton<UserManager>.Instance.Users.Count; i++)
                 {
-                    Singleton<WebSocketsManager>.Instance.SendEvent("game.requestVote", Singleton<UserManager>.Instance.Users[i].SocketID, json2);
+                    Singleton<WebSocketsManager>.Instance.SendEvent("game.requestVote", Singleton<UserManager>.Instance.Users[i].SocketID, voteRequest);
                 }
 
                 for (int i = 0; i < Singleton<UserManager>.Instance.Spectators.Count; i++)
                 {
-                    Singleton<WebSocketsManager>.Instance.SendEvent("game.requestReaction", Singleton<UserManager>.Instance.Spectators[i].SocketID, json2);
+                    Singleton<WebSocketsManager>.Instance.SendEvent("game.requestReaction", Singleton<UserManager>.Instance.Spectators[i].SocketID, voteRequest);
                 }
 
                 if (Singleton<GameManager>.Instance.CurrentRound == 2)
@@ -650,18 +650,18 @@ public abstract class GameController : MonoBehaviour
                         break;
                     case AnswerType.House:
                         Singleton<UserManager>.Instance.FindUser(userID).Score += PlayerPicksHouseScore;
-                        UserScore userScore2 = FindUserScore(userID);
-                        userScore2.PlayHouseAnim(PlayerPicksHouseScore);
-                        yield return userScore2.RefreshScore("Buzzer");
+                        UserScore voterScore = FindUserScore(userID);
+                        voterScore.PlayHouseAnim(PlayerPicksHouseScore);
+                        yield return voterScore.RefreshScore("Buzzer");
                         break;
                     case AnswerType.Punt:
                         UserManager.User user = Singleton<UserManager>.Instance.FindUser(userID);
                         userVote.User.Score += PlayerPuntedAnswerPickedScore;
                         user.Score += PlayerPicksPuntScore;
 
-                        UserScore userScore3 = FindUserScore(userVote.User.ID);
-                        userScore3.PlayAnswerAnim(PlayerPuntedAnswerPickedScore);
-                        yield return userScore3.RefreshScore(Sounds.Event.TPoints.Register);
+                        UserScore answerScore = FindUserScore(userVote.User.ID);
+                        answerScore.PlayAnswerAnim(PlayerPuntedAnswerPickedScore);
+                        yield return answerScore.RefreshScore(Sounds.Event.TPoints.Register);
 
                         UserScore puntScore = FindUserScore(userID);
                         puntVoters.Add(puntScore);
@@ -1017,9 +1017,9 @@ public abstract class GameController : MonoBehaviour
             }
         }
 
-        GameObject obj = Instantiate(UserTemplate);
-        obj.transform.SetParent(UserContent, false);
-        UserScore newScore = obj.GetComponent<UserScore>();
+        GameObject userObject = Instantiate(UserTemplate);
+        userObject.transform.SetParent(UserContent, false);
+        UserScore newScore = userObject.GetComponent<UserScore>();
 
         newScore.SetUser(user);
         newScore.HideUser(false);

@@ -136,20 +136,20 @@ public class SaveManager : Singleton<SaveManager> {
 
         List<string> keys = preferencesData.KeysList;
         for(int i = 0; i < keys.Count; ++i) {
-            object obj = null;
+            object value = null;
 
             string currentKey = keys[i];
             JsonData storedValue = preferencesData[currentKey];
 
             // Add the stored value and key to the savemanager dictionary
             if(storedValue.IsInt)
-                obj = (int)storedValue;
+                value = (int)storedValue;
             else if(storedValue.IsDouble)
-                obj = (double)storedValue;
+                value = (double)storedValue;
             else if(storedValue.IsString)
-                obj = (string)storedValue;
+                value = (string)storedValue;
 
-            _StoredValues.Add(currentKey, obj);
+            _StoredValues.Add(currentKey, value);
         }
     }
     // Stores the value in the save manager dictionary.

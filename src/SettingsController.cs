@@ -204,19 +204,19 @@ public class SettingsController : Singleton<SettingsController>
         this._PasswordToJoinInputField.text = Singleton<GameManager>.Instance.PasswordToJoin;
         // Default stored music value 0.33 means music starts at 0.67 volume; sound has no default
         // entry, so it starts at 1.
-        float num = 0.33f;
+        float storedMusicVolume = 0.33f;
         if (Singleton<SaveManager>.Instance.HasKey("MusicVolume"))
         {
-            num = Singleton<SaveManager>.Instance.GetFloat("MusicVolume");
+            storedMusicVolume = Singleton<SaveManager>.Instance.GetFloat("MusicVolume");
         }
-        Singleton<AudioManager>.Instance.MusicVolume = 1f - num;
+        Singleton<AudioManager>.Instance.MusicVolume = 1f - storedMusicVolume;
         this._MusicVolumeSlider.value = Singleton<AudioManager>.Instance.MusicVolume;
-        float num2 = 0f;
+        float storedSoundVolume = 0f;
         if (Singleton<SaveManager>.Instance.HasKey("SoundVolume"))
         {
-            num2 = Singleton<SaveManager>.Instance.GetFloat("SoundVolume");
+            storedSoundVolume = Singleton<SaveManager>.Instance.GetFloat("SoundVolume");
         }
-        Singleton<AudioManager>.Instance.SoundVolume = 1f - num2;
+        Singleton<AudioManager>.Instance.SoundVolume = 1f - storedSoundVolume;
         this._SoundVolumeSlider.value = Singleton<AudioManager>.Instance.SoundVolume;
         if (!Singleton<SaveManager>.Instance.HasKey("VoiceOver"))
         {
@@ -235,9 +235,9 @@ public class SettingsController : Singleton<SettingsController>
         }
         else
         {
-            bool flag = Singleton<SaveManager>.Instance.GetInt("CurrentLanguage") == 1;
-            Singleton<GameManager>.Instance.SetCurrentLangage(flag ? GameManager.LanguageSettings.French : GameManager.LanguageSettings.English);
-            this._LanguageToggle.isOn = flag;
+            bool french = Singleton<SaveManager>.Instance.GetInt("CurrentLanguage") == 1;
+            Singleton<GameManager>.Instance.SetCurrentLangage(french ? GameManager.LanguageSettings.French : GameManager.LanguageSettings.English);
+            this._LanguageToggle.isOn = french;
             Singleton<ContentManager>.Instance.ReloadContent();
         }
         // Applied last, after the language block, using the value resolved above.

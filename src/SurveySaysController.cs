@@ -311,16 +311,16 @@ public class SurveySaysController : GameController
 
                 // ToArray takes a copy, so the reveal goes over a fixed list even if the input
                 // collection changes while it waits.
-                foreach (var inputPair in _UserInput[_CurrentRound].ToArray())
+                foreach (var answer in _UserInput[_CurrentRound].ToArray())
                 {
-                    AnswerText.text = inputPair.Value;
+                    AnswerText.text = answer.Value;
 
                     yield return MoveWindow(BoardWindow, PromptWindowPosition);
                     yield return Yielders.Seconds(4);
 
                     // ResolveInput may rewrite PromptText, so the prompt is set back before the
                     // board slides away.
-                    yield return ResolveInput(inputPair.User.ID);
+                    yield return ResolveInput(answer.User.ID);
 
                     PromptText.text = _ActiveContent.Prompts[_CurrentRound];
 
@@ -361,14 +361,14 @@ public class SurveySaysController : GameController
                 // DISPLAY PROMPT
                 yield return ShowText(PromptText, _ActiveContent.Prompts[_CurrentRound], PromptStartPosition, PromptCenterPosition, 1);
 
-                foreach (var inputPair in orderedAnswers)
+                foreach (var answer in orderedAnswers)
                 {
-                    AnswerText.text = inputPair.Value;
+                    AnswerText.text = answer.Value;
 
                     yield return MoveWindow(BoardWindow, PromptWindowPosition);
                     yield return Yielders.Seconds(0.5f);
 
-                    yield return ResolveVote(inputPair.User.ID);
+                    yield return ResolveVote(answer.User.ID);
 
                     // Cleared here, unlike in RevealAnswers where the prompt is restored.
                     PromptText.text = "";
