@@ -441,7 +441,7 @@ public class LobbyController : Singleton<LobbyController> {
 
 		// The count includes disconnected users, who still hold a slot. The message is sent only
 		// when the count is exactly 6, not above it.
-		if(Singleton<UserManager>.Instance.Users.FindAll(x => x.CurrentState == UserManager.User.State.Active || x.CurrentState == UserManager.User.State.Disconnected).Count == 6) {
+		if(Singleton<UserManager>.Instance.Users.FindAll(x => x.CurrentState == UserManager.User.State.Active || x.CurrentState == UserManager.User.State.Disconnected).Count == UserManager.MaximumActiveUsers) {
 			Singleton<WebSocketsManager>.Instance.UpdateWaitMessage("¡PULSA JUGAR PARA EMPEZAR!", false);
 		}
 

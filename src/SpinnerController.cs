@@ -16,7 +16,7 @@ public class SpinnerController : Singleton<SpinnerController>
     {
         // Each SetActive(true) needs a matching false; the count never drops below zero, so extra
         // falls are harmless.
-        this._ActiveCount = Mathf.Clamp(this._ActiveCount + (active ? 1 : -1), 0, 2147483647);
+        this._ActiveCount = Mathf.Clamp(this._ActiveCount + (active ? 1 : -1), 0, int.MaxValue);
         this.Container.transform.rotation = Quaternion.identity;
         this.Container.SetActive(this.Active);
         if (showCopyright && active)
