@@ -43,6 +43,10 @@ public class AudioManager : Singleton<AudioManager> {
 
     private float _BaseMusicVolume = 1f;
     /// <summary>
+    /// The volume the playing music was asked for, before its entry's volume.
+    /// </summary>
+    private float _RequestedMusicVolume = 1f;
+    /// <summary>
     /// Player multiplier on top of _BaseMusicVolume. For example, PlayMusic volume 0.8, entry
     /// Volume 0.5 and MusicVolume 0.5 give 0.8 * 0.5 * 0.5 = 0.2.
     /// </summary>
@@ -120,6 +124,7 @@ public class AudioManager : Singleton<AudioManager> {
             }
 
             // Kept separately so the MusicVolume setter can rescale without the caller's volume.
+            _RequestedMusicVolume = volume;
             _BaseMusicVolume = volume * baseVol;
 
             _MusicAudioSource.clip = clip;
@@ -343,12 +348,12 @@ public class AudioManager : Singleton<AudioManager> {
                 entry =
                     _Music.First(q => q.Clip == _MusicAudioSource.clip);
                 _MusicAudioSource.clip = entry.LPMClip;
-                _BaseMusicVolume *= entry.LPMVolume / entry.Volume;
+                _BaseMusicVolume = _RequestedMusicVolume * entry.LPMVolume;
             } else {
                 entry =
                     _Music.First(q => q.LPMClip == _MusicAudioSource.clip);
                 _MusicAudioSource.clip = entry.Clip;
-                _BaseMusicVolume *= entry.Volume / entry.LPMVolume;
+                _BaseMusicVolume = _RequestedMusicVolume * entry.Volume;
             }
 
             _MusicAudioSource.volume = _BaseMusicVolume * MusicVolume;
